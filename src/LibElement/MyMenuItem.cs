@@ -1,0 +1,405 @@
+namespace CalvaZa.LibElement
+{
+    using System;
+    using System.Data;
+    using System.Data.SqlClient;
+    using CalvaZa;
+    using CalvaZa.Common;
+    using CalvaZa.Globals;
+    using CalvaZa.Log;
+    using CalvaZa.Role;
+    using Microsoft.VisualBasic;
+    using System.Web;
+
+    /// <summary>
+    /// A navigation menu entry in Sitemap_uMainMenu; siblings under one ParentNodeID are ordered by
+    /// a 1-based NodeIndex that Delete, MoveUp and MoveDown keep gap-free.
+    /// </summary>
+    public class myMenuItem
+    {
+        private int l_ID;
+        private string l_Title;
+        private int l_VisitTime;
+        private int l_UserID;
+        private string l_ErrorInfo;
+        private string l_Target;
+        private string l_Url;
+        private bool l_IsAttention;
+        private int l_ParentNodeID;
+        private int l_ChildNodes;
+        private int l_NodeIndex;
+        
+        public myMenuItem()
+        {
+            this.l_ID = 0;
+            this.l_Title = "";
+            this.l_VisitTime = 0;
+            this.l_UserID = 0;
+            this.l_ErrorInfo = "";
+            this.l_Target = "";
+            this.l_Url = "";
+            this.l_IsAttention = false;
+            this.l_ParentNodeID = 0;
+            this.l_ChildNodes = 0;
+        }
+
+        /// <summary>
+        /// ID 0 stands for the root: no row is read, but ChildNodes counts the top-level entries so
+        /// MoveDown can use the root as a parent.
+        /// </summary>
+        public myMenuItem(int intID)
+        {
+            try
+            {
+                string str;
+                if (intID == 0)
+                {
+                    this.l_ID = 0;
+                    this.l_Title = "";
+                    this.l_VisitTime = 0;
+                    this.l_UserID = 0;
+                    this.l_ErrorInfo = "";
+                    this.l_Target = "";
+                    this.l_Url = "";
+                    this.l_IsAttention = false;
+                    this.l_ParentNodeID = 0;
+                    this.l_ChildNodes = 0;
+                    str = "SELECT COUNT(ID) FROM Sitemap_uMainMenu WHERE ParentNodeID=" + intID;
+                    SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                    dataReader.Read();
+                    this.l_ChildNodes = (int) dataReader[0];
+                    dataReader.Close();
+                }
+                else
+                {
+                    str = "SELECT * FROM Sitemap_uMainMenu WHERE ID=" + intID;
+                    SqlDataReader reader2 = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                    if (reader2.Read())
+                    {
+                        this.l_ID = intID;
+                        this.l_Title = (string) reader2["Title"];
+                        this.l_UserID = (int) reader2["UserID"];
+                        this.l_VisitTime = (int) reader2["VisitTime"];
+                        this.l_Target = (string) reader2["Target"];
+                        this.l_Url = (string) reader2["Url"];
+                        this.l_IsAttention = (bool) reader2["IsAttention"];
+                        this.l_ParentNodeID = (int) reader2["ParentNodeID"];
+                        this.l_NodeIndex = (int) reader2["NodeIndex"];
+                        // ChildNodes is counted at load time and is not refreshed, so Delete and
+                        // MoveDown act on the count as it was then.
+                        str = "SELECT COUNT(ID) FROM Sitemap_uMainMenu WHERE ParentNodeID=" + intID;
+                        SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                        dataReader.Read();
+                        this.l_ChildNodes = (int) dataReader[0];
+                        dataReader.Close();
+                    }
+                    else
+                    {
+                        this.l_ID = 0;
+                        this.l_Title = "";
+                        this.l_VisitTime = 0;
+                        this.l_UserID = 0;
+                        this.l_ErrorInfo = "";
+                        this.l_Target = "";
+                        this.l_Url = "";
+                        this.l_IsAttention = false;
+                        this.l_ParentNodeID = 0;
+                        this.l_ChildNodes = 0;
+                        this.ErrorInfo = "未找到ID所指定的文档记录";
+                    }
+                    reader2.Close();
+                }
+            }
+            catch (Exception exception)
+            {
+                this.l_ErrorInfo = Information.Err().Description;
+                ErrorProcessor.sfWriteErrorLog(exception, "");
+            }
+        }
+
+        /// <summary>
+        /// Refuses to delete an entry that still had children when loaded, returning false with a
+        /// message.
+        /// </summary>
+        public bool Delete()
+        {
+            bool flag = false;
+            try
+            {
+                if (this.l_ChildNodes > 0)
+                {
+                    this.ErrorInfo = "该页面还有下级菜单项，禁止删除";
+                }
+                else
+                {
+                    SqlConnection connection = new SqlConnection(AppConfig.UdfConfig["ConnectionString"]);
+                    connection.Open();
+                    SqlCommand command = connection.CreateCommand();
+                    SqlTransaction transaction = connection.BeginTransaction();
+                    command.Connection = connection;
+                    command.Transaction = transaction;
+                    try
+                    {
+                        string str = "DELETE FROM Sitemap_uMainMenu WHERE ID=" + this.l_ID;
+                        command.CommandText = str;
+                        command.ExecuteNonQuery();
+                        // Closes the gap left by the removed entry: with siblings 1..5 and index 3
+                        // removed, 4 and 5 become 3 and 4.
+                        str = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex-1 WHERE ParentNodeID=" + this.l_ParentNodeID;
+                        str = str + " AND NodeIndex>" + this.l_NodeIndex;
+                        command.CommandText = str;
+                        command.ExecuteNonQuery();
+                        transaction.Commit();
+                        flag = true;
+                    }
+                    catch (Exception exception)
+                    {
+                        transaction.Rollback();
+                        this.ErrorInfo = Information.Err().Description;
+                        ErrorProcessor.sfWriteErrorLog(exception, "");
+                    }
+                    connection.Close();
+                }
+            }
+            catch (Exception exception2)
+            {
+                this.l_ErrorInfo = Information.Err().Description;
+                ErrorProcessor.sfWriteErrorLog(exception2, "");
+            }
+            return flag;
+        }
+
+        /// <summary>
+        /// Swaps this entry with the next sibling; the last entry reports true without changing
+        /// anything.
+        /// </summary>
+        public bool MoveDown()
+        {
+            bool flag = false;
+            try
+            {
+                // Loading the parent gives the sibling count; for a top-level entry the parent ID
+                // is 0 and the root branch above counts top-level entries.
+                myMenuItem item = new myMenuItem(this.l_ParentNodeID);
+                if (this.l_NodeIndex < item.ChildNodes)
+                {
+                    SqlConnection connection = new SqlConnection(AppConfig.UdfConfig["ConnectionString"]);
+                    connection.Open();
+                    SqlCommand command = connection.CreateCommand();
+                    SqlTransaction transaction = connection.BeginTransaction();
+                    command.Connection = connection;
+                    command.Transaction = transaction;
+                    try
+                    {
+                        // The neighbour moves first, while it is the only sibling at index+1;
+                        // doing this entry first would briefly put two rows at index+1 and move
+                        // both.
+                        string str = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex-1 WHERE ParentNodeID=" + this.l_ParentNodeID;
+                        str = str + " AND NodeIndex=" + (this.l_NodeIndex + 1);
+                        command.CommandText = str;
+                        command.ExecuteNonQuery();
+                        str = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex+1 WHERE ID=" + this.l_ID;
+                        command.CommandText = str;
+                        command.ExecuteNonQuery();
+                        transaction.Commit();
+                        // The in-memory index changes only after commit so a rollback leaves it
+                        // matching the database.
+                        this.l_NodeIndex++;
+                        flag = true;
+                    }
+                    catch (Exception exception)
+                    {
+                        transaction.Rollback();
+                        this.ErrorInfo = Information.Err().Description;
+                        ErrorProcessor.sfWriteErrorLog(exception, "");
+                    }
+                    connection.Close();
+                }
+                else
+                {
+                    flag = true;
+                }
+            }
+            catch (Exception exception2)
+            {
+                this.l_ErrorInfo = Information.Err().Description;
+                ErrorProcessor.sfWriteErrorLog(exception2, "");
+            }
+            return flag;
+        }
+
+        /// <summary>
+        /// Swaps this entry with the previous sibling; index 1 is already first and reports true
+        /// without changes.
+        /// </summary>
+        public bool MoveUp()
+        {
+            bool flag = false;
+            try
+            {
+                if (this.l_NodeIndex > 1)
+                {
+                    SqlConnection connection = new SqlConnection(AppConfig.UdfConfig["ConnectionString"]);
+                    connection.Open();
+                    SqlCommand command = connection.CreateCommand();
+                    SqlTransaction transaction = connection.BeginTransaction();
+                    command.Connection = connection;
+                    command.Transaction = transaction;
+                    try
+                    {
+                        // The neighbour at index-1 moves down first, for the same reason as in
+                        // MoveDown: this entry must not share its index when the neighbour's
+                        // update runs.
+                        string str = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex+1 WHERE ParentNodeID=" + this.l_ParentNodeID;
+                        str = str + " AND NodeIndex=" + (this.l_NodeIndex - 1);
+                        command.CommandText = str;
+                        command.ExecuteNonQuery();
+                        str = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex-1 WHERE ID=" + this.l_ID;
+                        command.CommandText = str;
+                        command.ExecuteNonQuery();
+                        transaction.Commit();
+                        this.l_NodeIndex--;
+                        flag = true;
+                    }
+                    catch (Exception exception)
+                    {
+                        transaction.Rollback();
+                        this.ErrorInfo = Information.Err().Description;
+                        ErrorProcessor.sfWriteErrorLog(exception, "");
+                    }
+                    connection.Close();
+                }
+                else
+                {
+                    flag = true;
+                }
+            }
+            catch (Exception exception2)
+            {
+                this.l_ErrorInfo = Information.Err().Description;
+                ErrorProcessor.sfWriteErrorLog(exception2, "");
+            }
+            return flag;
+        }
+
+        /// <summary>
+        /// Inserts when ID is 0, then writes all fields; UserID is always taken from objUser, not
+        /// from the UserID property.
+        /// </summary>
+        public bool Update(User objUser)
+        {
+            bool flag = false;
+            try
+            {
+                string str2;
+                SqlDataReader dataReader;
+                SqlDataAdapter adapter;
+                SqlCommandBuilder builder;
+                DataTable t;
+                if (this.l_ID == 0)
+                {
+                    str2 = "INSERT INTO Sitemap_uMainMenu(Title,ParentNodeID) Values(" + StrHelper.sfGetSqlString(this.l_Title);
+                    str2 = str2 + "," + this.l_ParentNodeID + "); SELECT CAST(@@IDENTITY AS int)";
+                    dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str2);
+                    dataReader.Read();
+                    this.l_ID = (int) dataReader[0];
+                    dataReader.Close();
+                }
+                str2 = "SELECT * FROM Sitemap_uMainMenu WHERE ID=" + this.l_ID;
+                adapter = new SqlDataAdapter(str2, AppConfig.UdfConfig["ConnectionString"]);
+                builder = new SqlCommandBuilder(adapter);
+                builder.QuotePrefix = "[";
+                builder.QuoteSuffix = "]";
+                t = new DataTable();
+                adapter.Fill(t);
+                t.Rows[0]["Title"] = this.l_Title;
+                t.Rows[0]["VisitTime"] = this.l_VisitTime;
+                t.Rows[0]["UserID"] = objUser.UserID;
+                t.Rows[0]["Url"] = this.l_Url;
+                t.Rows[0]["Target"] = this.l_Target;
+                t.Rows[0]["IsAttention"] = this.l_IsAttention;
+                t.Rows[0]["ParentNodeID"] = this.l_ParentNodeID;
+                // NodeIndex is written as held in memory; a new entry is not placed at the end of
+                // its siblings here, so the caller sets it.
+                t.Rows[0]["NodeIndex"] = this.l_NodeIndex;
+                adapter.Update(t);
+                flag = true;
+            }
+            catch (SqlException exception)
+            {
+                this.l_ErrorInfo = Information.Err().Description;
+                ErrorProcessor.sfWriteErrorLog(exception, "");
+            }
+            catch (Exception exception2)
+            {
+                this.l_ErrorInfo = Information.Err().Description;
+                ErrorProcessor.sfWriteErrorLog(exception2, "");
+            }
+            return flag;
+        }
+
+        public int ID
+        {
+            get { return this.l_ID; }
+            set { this.l_ID = value; }
+        }
+
+        public string Title
+        {
+            get { return this.l_Title; }
+            set { this.l_Title = value; }
+        }
+
+        public int VisitTime
+        {
+            get { return this.l_VisitTime; }
+            set { this.l_VisitTime = value; }
+        }
+
+        public int UserID
+        {
+            get { return this.l_UserID; }
+            set { this.l_UserID = value; }
+        }
+
+        public string ErrorInfo
+        {
+            get { return this.l_ErrorInfo; }
+            set { this.l_ErrorInfo = value; }
+        }
+        public string Target
+        {
+            get { return this.l_Target; }
+            set { this.l_Target = value; }
+        }
+
+        public string Url
+        {
+            get { return this.l_Url; }
+            set { this.l_Url = value; }
+        }
+
+        public bool IsAttention
+        {
+            get { return this.l_IsAttention; }
+            set { this.l_IsAttention = value; }
+        }
+
+        public int ParentNodeID
+        {
+            get { return this.l_ParentNodeID; }
+            set { this.l_ParentNodeID = value; }
+        }
+
+        public int NodeIndex
+        {
+            get { return this.l_NodeIndex; }
+            set { this.l_NodeIndex = value; }
+        }
+
+        public int ChildNodes
+        {
+            get { return this.l_ChildNodes; }
+        }
+    }
+}

@@ -1,0 +1,257 @@
+namespace CalvaZa.LibElement
+{
+    using System;
+    using System.Data;
+    using System.Data.SqlClient;
+    using CalvaZa;
+    using CalvaZa.Common;
+    using CalvaZa.Globals;
+    using CalvaZa.Log;
+    using CalvaZa.Role;
+    using Microsoft.VisualBasic;
+    using System.Web;
+
+    /// <summary>
+    /// A classification category row in Milins_TaxonClc, with the IDs of its direct children cached
+    /// as a '|'-separated list in SubIDs.
+    /// </summary>
+    public class TaxonCLC
+    {
+        private int l_ID;
+        private string l_Title;
+        private string l_TaxonCode;
+        private int l_ParentID;
+        private string l_SubIDs;
+        private string l_ErrorInfo;
+
+        public TaxonCLC()
+        {
+            this.l_ID = 0;
+            this.l_Title = "";
+            this.l_TaxonCode = "";
+            this.l_ParentID = 0;
+            this.l_SubIDs = "";
+            this.l_ErrorInfo = "";
+        }
+
+        /// <summary>
+        /// Loads the row with this ID and then collects its direct children; on a missing row every
+        /// field keeps its default and only ErrorInfo is set.
+        /// </summary>
+        public TaxonCLC(int intID)
+        {
+            try
+            {
+                // A non-numeric ID can't reach the SQL text because intID is an int, so the
+                // concatenation stays a plain number.
+                string str = "SELECT * FROM Milins_TaxonClc WHERE ID=" + intID;
+                SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                if (dataReader.Read())
+                {
+                    this.l_ID = intID;
+                    this.l_Title = (string) dataReader["Title"];
+                    this.l_TaxonCode = (string) dataReader["TaxonCode"];
+                    this.l_ParentID = (int) dataReader["ParentID"];
+                    dataReader.Close();
+                    // Only one level of children is read here; grandchildren are found later when
+                    // each child is loaded in turn during Delete.
+                    str = "SELECT * FROM Milins_TaxonClc WHERE ParentID=" + intID;
+                    dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                    while (dataReader.Read())
+                    {
+                        // Builds e.g. "12|15|20" for children 12, 15 and 20, with no leading
+                        // separator because the first ID is written bare.
+                        if (this.l_SubIDs == "")
+                        {
+                            this.l_SubIDs = dataReader["ID"].ToString();
+                        }
+                        else
+                        {
+                            this.l_SubIDs = this.l_SubIDs + "|" + dataReader["ID"].ToString();
+                        }
+                    }
+                    dataReader.Close();
+                }
+                else
+                {
+                    dataReader.Close();
+                    this.l_ErrorInfo = "未找到ID所指定的分类记录";
+                }
+            }
+            catch (Exception exception)
+            {
+                this.l_ErrorInfo = Information.Err().Description;
+                ErrorProcessor.sfWriteErrorLog(exception, "");
+            }
+        }
+
+        /// <summary>
+        /// Deletes children first, depth first, then this row; each child delete runs in its own
+        /// connection, so a failure part way leaves earlier children already gone.
+        /// </summary>
+        public bool Delete()
+        {
+            bool flag = false;
+            try
+            {
+                // Splitting an empty SubIDs yields one empty string, which the Trim check below
+                // skips, so a leaf category deletes only itself.
+                string[] strArray = this.l_SubIDs.Split(new char[] { '|' });
+                if (strArray.Length > 0)
+                {
+                    for (int i = 0; i <= (strArray.Length - 1); i++)
+                    {
+                        if (strArray[i].Trim() != "")
+                        {
+                            // Each child is reloaded by ID so that its own SubIDs is filled and
+                            // the recursion reaches every level.
+                            new TaxonCLC(int.Parse(strArray[i])).Delete();
+                        }
+                    }
+                }
+                SqlConnection connection = new SqlConnection(AppConfig.UdfConfig["ConnectionString"]);
+                connection.Open();
+                SqlCommand command = connection.CreateCommand();
+                // The transaction covers only this row's delete, not the children removed above.
+                SqlTransaction transaction = connection.BeginTransaction();
+                command.Connection = connection;
+                command.Transaction = transaction;
+                try
+                {
+                    string str = "DELETE FROM Milins_TaxonClc WHERE ID=" + this.l_ID;
+                    command.CommandText = str;
+                    command.ExecuteNonQuery();
+                    transaction.Commit();
+                    flag = true;
+                }
+                catch (Exception exception)
+                {
+                    transaction.Rollback();
+                    this.l_ErrorInfo = Information.Err().Description;
+                    ErrorProcessor.sfWriteErrorLog(exception, "");
+                }
+                connection.Close();
+            }
+            catch (Exception exception2)
+            {
+                this.l_ErrorInfo = Information.Err().Description;
+                ErrorProcessor.sfWriteErrorLog(exception2, "");
+            }
+            return flag;
+        }
+
+        /// <summary>
+        /// Inserts a row when ID is 0 and then writes every field through a data adapter; ID is set
+        /// after the insert, so a second call updates instead of inserting again.
+        /// </summary>
+        public bool Update()
+        {
+            bool flag = false;
+            try
+            {
+                string str2;
+                if (this.l_ID == 0)
+                {
+                    string str = "INSERT INTO Milins_TaxonClc(Title,TaxonCode) Values(" + StrHelper.sfGetSqlString(this.l_Title);
+                    str2 = str + "," + StrHelper.sfGetSqlString(this.l_TaxonCode) + ") ";
+                    // The new identity is read back in the same batch so the row can be refetched
+                    // by ID just below.
+                    str2 = str2 + "SELECT CAST(@@IDENTITY AS int)";
+                    SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str2);
+                    dataReader.Read();
+                    this.l_ID = (int) dataReader[0];
+                    dataReader.Close();
+                }
+                str2 = "SELECT * FROM Milins_TaxonClc WHERE ID=" + this.l_ID;
+                SqlDataAdapter adapter = new SqlDataAdapter(str2, AppConfig.UdfConfig["ConnectionString"]);
+                SqlCommandBuilder builder = new SqlCommandBuilder(adapter);
+                builder.QuotePrefix = "[";
+                builder.QuoteSuffix = "]";
+                DataTable t = new DataTable();
+                adapter.Fill(t);
+                // Rows[0] assumes the SELECT found the row; if it was deleted meanwhile this
+                // throws and is reported through ErrorInfo.
+                t.Rows[0]["Title"] = this.l_Title;
+                t.Rows[0]["TaxonCode"] = this.l_TaxonCode;
+                t.Rows[0]["ParentID"] = this.l_ParentID;
+                adapter.Update(t);
+                flag = true;
+            }
+            catch (SqlException)
+            {
+                // Error number 5 is mapped to a duplicate-code message; any other SQL error passes
+                // its description through, and neither case is written to the error log.
+                if (Information.Err().Number == 5)
+                {
+                    this.l_ErrorInfo = "相同代码的分类已经存在";
+                }
+                else
+                {
+                    this.l_ErrorInfo = Information.Err().Description;
+                }
+            }
+            catch (Exception exception)
+            {
+                this.l_ErrorInfo = Information.Err().Description;
+                ErrorProcessor.sfWriteErrorLog(exception, "");
+            }
+            return flag;
+        }
+
+        public int ID
+        {
+            get
+            {
+                return this.l_ID;
+            }
+        }
+
+        public string Title
+        {
+            get
+            {
+                return this.l_Title;
+            }
+            set
+            {
+                this.l_Title = value;
+            }
+        }
+
+        public string TaxonCode
+        {
+            get
+            {
+                return this.l_TaxonCode;
+            }
+            set
+            {
+                this.l_TaxonCode = value;
+            }
+        }
+
+        public int ParentID
+        {
+            get
+            {
+                return this.l_ParentID;
+            }
+            set
+            {
+                this.l_ParentID = value;
+            }
+        }
+
+        public string SubIDs
+        {
+            get
+            {
+                return this.l_SubIDs;
+            }
+            set
+            {
+                this.l_SubIDs = value;
+            }
+        }
+    }
+}
