@@ -7,7 +7,7 @@ namespace CalvaZa.LibElement
 	/// <summary>
 	/// FAQ 页面的摘要说明。
 	/// </summary>
-	public class FAQ : CalvaZa.Element
+	public class FAQ : CalvaZa.LibElement.Element
 	{
 		#region "自定义变量"
 		private string l_UDC;

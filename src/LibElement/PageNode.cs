@@ -7,7 +7,7 @@ namespace CalvaZa.LibElement
 	/// <summary>
 	/// PageNode 的摘要说明。
 	/// </summary>
-	public class PageNode:CalvaZa.Element
+	public class PageNode:CalvaZa.LibElement.Element
 	{
 		#region "自定义字段"
 		private string l_Url;

@@ -135,7 +135,7 @@ namespace CalvaZa.Utility
 				string month2 = "正二三四五六七八九十寒腊".Substring(mc-1, 1) + "月";
 				Microsoft.VisualBasic.DateAndTime.DateSerial(y, mc, days);
 
-				const string gan = "甲乙丙丁戊已庚辛壬癸";
+				const string gan = "甲乙丙丁戊己庚辛壬癸";
 				const string zhi = "子丑寅卯辰巳午未申酉戌亥";
 
 				string[] gz = new string[60];
