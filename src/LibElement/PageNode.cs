@@ -343,7 +343,7 @@ namespace CalvaZa.LibElement
 						cmd.ExecuteNonQuery();
 						//删除附件Info
 						strSql="DELETE FROM [Common_Accessories] WHERE HostID="+ID;
-						strSql+=" AND HostType="+CalvaZa.Common.StrHelper.sfGetSqlString(CalvaZa.Common.SysInfos.Para_SiteResource_Table[(int)CalvaZa.Common.AppConst.IntEnum.SRT_SITEMAP]);
+						strSql+=" AND HostType="+CalvaZa.Common.StrHelper.sfGetSqlString(CalvaZa.Common.SysInfos.Para_SiteResource_TypeTag[(int)CalvaZa.Common.AppConst.IntEnum.SRT_SITEMAP]);
 						cmd.CommandText=strSql;
 						cmd.ExecuteNonQuery();
 

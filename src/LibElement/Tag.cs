@@ -172,7 +172,7 @@ namespace CalvaZa.LibElement
                     ErrorProcessor.sfWriteErrorLog(err, "");
                 }
                 conn.Close();
-                return true;
+                return false;
             }
             catch (Exception Err)
             {

@@ -532,10 +532,10 @@ namespace CalvaZa.LibElement
                     // The neighbour above is pushed down before this entry moves up; in the other
                     // order both rows would share the value and this query would match this entry
                     // as well.
-                    tSql = "UPDATE Element_Relation SET SortNumber=SortNumber+1 WHERE SpaceID=" + l_SpaceID + " AND ParentID=" + l_ParentID + " AND SortNumber=" + (l_SortNumber - 1);
+                    tSql = "UPDATE Element_Taxon SET SortNumber=SortNumber+1 WHERE SpaceID=" + l_SpaceID + " AND ParentID=" + l_ParentID + " AND SortNumber=" + (l_SortNumber - 1);
                     SqlHelper.ExecuteNonQuery(SiteInfo.dbConnection, CommandType.Text, tSql);
 
-                    tSql = "UPDATE Element_Relation SET SortNumber=SortNumber-1 WHERE ID=" + l_ID;
+                    tSql = "UPDATE Element_Taxon SET SortNumber=SortNumber-1 WHERE ID=" + l_ID;
                     SqlHelper.ExecuteNonQuery(SiteInfo.dbConnection, CommandType.Text, tSql);
                     l_SortNumber = l_SortNumber - 1;
                 }
@@ -567,10 +567,10 @@ namespace CalvaZa.LibElement
                 {
                     // The neighbour below is moved up before this entry moves down, for the same
                     // reason as in MoveUp.
-                    tSql = "UPDATE Element_Relation SET SortNumber=SortNumber-1 WHERE SpaceID=" + l_SpaceID + " AND ParentID=" + l_ParentID + " AND SortNumber=" + (l_SortNumber + 1);
+                    tSql = "UPDATE Element_Taxon SET SortNumber=SortNumber-1 WHERE SpaceID=" + l_SpaceID + " AND ParentID=" + l_ParentID + " AND SortNumber=" + (l_SortNumber + 1);
                     SqlHelper.ExecuteNonQuery(SiteInfo.dbConnection, CommandType.Text, tSql);
 
-                    tSql = "UPDATE Element_Relation SET SortNumber=SortNumber+1 WHERE ID=" + l_ID;
+                    tSql = "UPDATE Element_Taxon SET SortNumber=SortNumber+1 WHERE ID=" + l_ID;
                     SqlHelper.ExecuteNonQuery(SiteInfo.dbConnection, CommandType.Text, tSql);
                     l_SortNumber = l_SortNumber + 1;
                 }

@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
@@ -50,6 +52,43 @@ namespace CalvaZa.Tests
 		{
 			l_Server.Kill();
 			l_Server.WaitForExit();
+		}
+	}
+
+	/// <summary>
+	/// Direct reads and writes of the test database, for what the library's classes do not show.
+	/// </summary>
+	public static class Db
+	{
+		public static int Count(string strSql)
+		{
+			using (SqlConnection objConnection = new SqlConnection(AppConfig.UdfConfig["ConnectionString"]))
+			{
+				objConnection.Open();
+				return (int)new SqlCommand(strSql, objConnection).ExecuteScalar();
+			}
+		}
+
+		// Title and number of each row, in the order of the number: "B1,C2,A3"
+		public static string Order(string strTable, string strWhere, string strColumn)
+		{
+			DataTable objTable = new DataTable();
+			new SqlDataAdapter("SELECT Title," + strColumn + " FROM " + strTable + " WHERE " + strWhere + " ORDER BY " + strColumn, AppConfig.UdfConfig["ConnectionString"]).Fill(objTable);
+			string strOrder = "";
+			foreach (DataRow objRow in objTable.Rows)
+			{
+				strOrder += (strOrder == "" ? "" : ",") + objRow[0] + objRow[1];
+			}
+			return strOrder;
+		}
+
+		public static void Exec(string strSql)
+		{
+			using (SqlConnection objConnection = new SqlConnection(AppConfig.UdfConfig["ConnectionString"]))
+			{
+				objConnection.Open();
+				new SqlCommand(strSql, objConnection).ExecuteNonQuery();
+			}
 		}
 	}
 
