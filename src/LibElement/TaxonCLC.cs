@@ -42,6 +42,7 @@ namespace CalvaZa.LibElement
         {
             try
             {
+                this.l_SubIDs = "";
                 // A non-numeric ID can't reach the SQL text because intID is an int, so the
                 // concatenation stays a plain number.
                 string str = "SELECT * FROM Milins_TaxonClc WHERE ID=" + intID;

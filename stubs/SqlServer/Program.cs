@@ -160,6 +160,7 @@ sealed class Session
 	public Session(TcpClient client, string connectionString)
 	{
 		this.client = client;
+		client.NoDelay = true;
 		net = client.GetStream();
 		db = new SqliteConnection(connectionString);
 	}

@@ -122,5 +122,166 @@ namespace CalvaZa.Tests
 			Assert.Equal(0, new Note(objNote.ID).ID);
 			Assert.Equal(0, Relations(-2, objNote.ID));
 		}
+
+		private static PageNode Page(string strTitle, int intParentID, int intNodeIndex)
+		{
+			PageNode objPage = new PageNode();
+			objPage.Title = strTitle;
+			objPage.ParentNodeID = intParentID;
+			objPage.NodeIndex = intNodeIndex;
+			Assert.True(objPage.Update(new User(3, "")));
+			return objPage;
+		}
+
+		[Fact]
+		public void PageNodeSavesMovesAndDeletesWithItsRules()
+		{
+			PageNode objSystem = new PageNode();
+			objSystem.IsSystemNode = true;
+			Assert.False(objSystem.Update(new User(3, "")));
+			Assert.Equal("该页面为系统页面，禁止修改或删除", objSystem.ErrorInfo);
+
+			PageNode objParent = Page("Parent", 0, 1);
+			PageNode objA = Page("A", objParent.ID, 1);
+			PageNode objB = Page("B", objParent.ID, 2);
+			objB.Url = "b.aspx";
+			Assert.True(objB.Update(new User(3, "")));
+			PageNode objC = Page("C", objParent.ID, 3);
+			Assert.Equal("../uaspx_function/GetPage.aspx?id=" + objA.ID, new PageNode(objA.ID).Url);
+			Assert.Equal("b.aspx", new PageNode(objB.ID).Url);
+			Assert.Equal(3, new PageNode(objA.ID).UserID);
+
+			objParent = new PageNode(objParent.ID);
+			Assert.Equal(3, objParent.ChildPages);
+			Assert.False(objParent.Delete());
+			Assert.Equal("该页面还有下级叶面，禁止删除", objParent.ErrorInfo);
+			Db.Exec("UPDATE Sitemap_Page SET IsSystemNode=1 WHERE ID=" + objB.ID);
+			Assert.False(new PageNode(objB.ID).Delete());
+			Assert.False(new PageNode(objB.ID).MoveUp());
+			Db.Exec("UPDATE Sitemap_Page SET IsSystemNode=0 WHERE ID=" + objB.ID);
+
+			Assert.False(new PageNode(objA.ID).MoveUp());
+			Assert.True(new PageNode(objC.ID).MoveDown());
+			Assert.True(new PageNode(objA.ID).MoveDown());
+			Assert.True(new PageNode(objC.ID).MoveUp());
+			Assert.Equal("B1,C2,A3", Db.Order("Sitemap_Page", "ParentNodeID=" + objParent.ID, "NodeIndex"));
+
+			Relate((int)AppConst.IntEnum.SRT_SITEMAP, objC.ID);
+			Db.Exec("INSERT INTO Common_Accessories(HostID,HostType) VALUES(" + objC.ID + ",'PageNode')");
+			Assert.True(new PageNode(objC.ID).Delete());
+			Assert.Equal("B1,A2", Db.Order("Sitemap_Page", "ParentNodeID=" + objParent.ID, "NodeIndex"));
+			Assert.Equal(0, Relations((int)AppConst.IntEnum.SRT_SITEMAP, objC.ID));
+			Assert.Equal(0, Accessories(objC.ID, "PageNode"));
+		}
+
+		[Fact]
+		public void TagSavesLoadsChecksLocksAndDeletes()
+		{
+			Tag objTag = new Tag();
+			objTag.Title = "小说";
+			objTag.HostID = 5;
+			objTag.MDOI = "m1";
+			Assert.True(objTag.Update());
+			Tag objLoaded = new Tag(objTag.ID);
+			Assert.Equal("小说", objLoaded.Title);
+			Assert.Equal(5, objLoaded.HostID);
+			Assert.True(objLoaded.Lock());
+			Assert.False(new Tag(objTag.ID).Open);
+			Assert.True(objLoaded.Check());
+			Assert.True(new Tag(objTag.ID).Open);
+
+			Relate((int)ECTCTypes.Tag, objTag.ID);
+			Assert.True(objLoaded.Delete());
+			Assert.Equal(0, new Tag(objTag.ID).ID);
+			Assert.Equal(0, Relations((int)ECTCTypes.Tag, objTag.ID));
+		}
+
+		private static Taxon NewTaxon(string strTitle, int intSpaceID, int intParentID)
+		{
+			Taxon objTaxon = new Taxon(0, intSpaceID);
+			objTaxon.Title = strTitle;
+			objTaxon.Code = strTitle + intSpaceID;
+			objTaxon.SpaceID = intSpaceID;
+			objTaxon.ParentID = intParentID;
+			Assert.True(objTaxon.Update());
+			return objTaxon;
+		}
+
+		[Fact]
+		public void TaxonAppendsLoadsMovesAndDeletesItsSubtree()
+		{
+			TaxonSpace objSpace = new TaxonSpace();
+			objSpace.Title = "中图法";
+			Assert.True(objSpace.Update());
+			int intSpace = objSpace.ID;
+			Taxon objParent = NewTaxon("P", intSpace, 0);
+			Taxon objA = NewTaxon("A", intSpace, objParent.ID);
+			Taxon objB = NewTaxon("B", intSpace, objParent.ID);
+			Taxon objC = NewTaxon("C", intSpace, objParent.ID);
+			Taxon objChild = NewTaxon("BB", intSpace, objB.ID);
+			Assert.Equal("A1,B2,C3", Db.Order("Element_Taxon", "ParentID=" + objParent.ID, "SortNumber"));
+
+			Assert.Equal(objA.ID + "|" + objB.ID + "|" + objC.ID, new Taxon(objParent.ID).SubIDs);
+			Assert.Equal("B", new Taxon(objB.ID, intSpace).Title);
+			Assert.Equal(0, new Taxon(objB.ID, intSpace + 1).ID);
+			Assert.Equal(objB.ID, new Taxon("B" + intSpace, intSpace).ID);
+
+			Assert.True(new Taxon(objA.ID).MoveUp());
+			Assert.True(new Taxon(objC.ID).MoveDown());
+			Assert.True(new Taxon(objA.ID).MoveDown());
+			Assert.True(new Taxon(objC.ID).MoveUp());
+			Assert.Equal("B1,C2,A3", Db.Order("Element_Taxon", "ParentID=" + objParent.ID, "SortNumber"));
+
+			Relate((int)ElementType.Taxon, objChild.ID);
+			Assert.True(new Taxon(objB.ID).Delete());
+			Assert.Equal("C1,A2", Db.Order("Element_Taxon", "ParentID=" + objParent.ID, "SortNumber"));
+			Assert.Equal(0, new Taxon(objChild.ID).ID);
+			Assert.Equal(0, Relations((int)ElementType.Taxon, objChild.ID));
+		}
+
+		[Fact]
+		public void TaxonClcLoadsSubIDsAndDeletesTheWholeSubtree()
+		{
+			TaxonCLC objRoot = new TaxonCLC();
+			objRoot.Title = "文学";
+			objRoot.TaxonCode = "I";
+			Assert.True(objRoot.Update());
+			TaxonCLC objChild = new TaxonCLC();
+			objChild.Title = "中国文学";
+			objChild.TaxonCode = "I2";
+			objChild.ParentID = objRoot.ID;
+			Assert.True(objChild.Update());
+			TaxonCLC objGrandChild = new TaxonCLC();
+			objGrandChild.Title = "小说";
+			objGrandChild.TaxonCode = "I24";
+			objGrandChild.ParentID = objChild.ID;
+			Assert.True(objGrandChild.Update());
+
+			TaxonCLC objLoaded = new TaxonCLC(objRoot.ID);
+			Assert.Equal("I", objLoaded.TaxonCode);
+			Assert.Equal(objChild.ID.ToString(), objLoaded.SubIDs);
+			Assert.True(objLoaded.Delete());
+			Assert.Equal(0, new TaxonCLC(objGrandChild.ID).ID);
+			Assert.Equal(0, new TaxonCLC(objRoot.ID).ID);
+		}
+
+		[Fact]
+		public void TaxonSpaceDeletesItsTaxaAndRelations()
+		{
+			TaxonSpace objSpace = new TaxonSpace();
+			objSpace.Title = "杜威";
+			objSpace.UserID = 9;
+			Assert.True(objSpace.Update());
+			TaxonSpace objLoaded = new TaxonSpace(objSpace.ID);
+			Assert.Equal("杜威", objLoaded.Title);
+			Assert.Equal(9, objLoaded.UserID);
+			NewTaxon("T", objSpace.ID, 0);
+			Relate(-5, objSpace.ID);
+
+			Assert.True(objLoaded.Delete());
+			Assert.Equal(0, new TaxonSpace(objSpace.ID).ID);
+			Assert.Equal(0, Db.Count("SELECT COUNT(ID) FROM Element_Taxon WHERE SpaceID=" + objSpace.ID));
+			Assert.Equal(0, Relations(-5, objSpace.ID));
+		}
 	}
 }
