@@ -10,11 +10,19 @@ namespace CalvaZa.Common
 	/// </summary>
 	public sealed class AppConfig
 	{
+		#region Private Variable
+
+		// Read once, at first use: under Mono, System.Web puts its own configuration system in
+		// place when the first HttpContext is made, and that one has no .config appSettings.
+		private static readonly NameValueCollection l_UdfConfig = ConfigurationManager.AppSettings;
+
+		#endregion
+
 		#region Public Properties
 
 		public static NameValueCollection UdfConfig
 		{
-			get { return ConfigurationManager.AppSettings; }
+			get { return l_UdfConfig; }
 		}
 
 		#endregion

@@ -190,6 +190,18 @@ namespace CalvaZa.Tests
 			Assert.True(objLoaded.Check());
 			Assert.True(new Tag(objTag.ID).Open);
 
+			// a failing relation delete rolls the tag's delete back and reports false
+			Db.Exec("ALTER TABLE Element_Relation RENAME TO Element_Relation_Off");
+			try
+			{
+				Assert.False(objLoaded.Delete());
+			}
+			finally
+			{
+				Db.Exec("ALTER TABLE Element_Relation_Off RENAME TO Element_Relation");
+			}
+			Assert.Equal(objTag.ID, new Tag(objTag.ID).ID);
+
 			Relate((int)ECTCTypes.Tag, objTag.ID);
 			Assert.True(objLoaded.Delete());
 			Assert.Equal(0, new Tag(objTag.ID).ID);
