@@ -42,12 +42,12 @@ namespace CalvaZa.Tests
 		{
 			FAQ objFaq = new FAQ();
 			objFaq.Title = "How";
-			objFaq.Content = "It's done";
+			objFaq.Content = "It's done" + new string('书', 5000);
 			Assert.True(objFaq.Update());
 			objFaq.Link = "faq.htm";
 			Assert.True(objFaq.Update());
 			FAQ objLoaded = new FAQ(objFaq.ID);
-			Assert.Equal(new[] { "How", "It's done", "faq.htm" }, new[] { objLoaded.Title, objLoaded.Content, objLoaded.Link });
+			Assert.Equal(new[] { "How", objFaq.Content, "faq.htm" }, new[] { objLoaded.Title, objLoaded.Content, objLoaded.Link });
 
 			Relate((int)AppConst.IntEnum.SRT_QA, objFaq.ID);
 			Db.Exec("INSERT INTO Common_Accessories(HostID,HostType) VALUES(" + objFaq.ID + ",'FAQ')");

@@ -18,6 +18,7 @@ namespace CalvaZa.Tests
 	public sealed class StandInFixture : IDisposable
 	{
 		private readonly Process l_Server;
+		private readonly string l_Database;
 
 		public StandInFixture()
 		{
@@ -27,12 +28,12 @@ namespace CalvaZa.Tests
 				strRoot = Path.GetDirectoryName(strRoot.TrimEnd('/'));
 			}
 			string strConfiguration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')).Parent.Name;
-			string strDatabase = Path.Combine(Path.GetTempPath(), "calvaza-tests-" + Guid.NewGuid().ToString("N") + ".db");
+			l_Database = Path.Combine(Path.GetTempPath(), "calvaza-tests-" + Guid.NewGuid().ToString("N") + ".db");
 			int intPort = int.Parse(Regex.Match(AppConfig.UdfConfig["ConnectionString"], @"127\.0\.0\.1,(\d+)").Groups[1].Value);
 			Directory.CreateDirectory(AppConfig.UdfConfig["AccessoriesPath"]);
 
 			l_Server = Process.Start(new ProcessStartInfo("dotnet",
-				"\"" + Path.Combine(strRoot, "stubs/SqlServer/bin", strConfiguration, "net10.0/SqlServer.dll") + "\" " + intPort + " \"" + strDatabase + "\" \"" + Path.Combine(strRoot, "src/Sql/schema.sql") + "\"")
+				"\"" + Path.Combine(strRoot, "stubs/SqlServer/bin", strConfiguration, "net10.0/SqlServer.dll") + "\" " + intPort + " \"" + l_Database + "\" \"" + Path.Combine(strRoot, "src/Sql/schema.sql") + "\"")
 				{ UseShellExecute = false });
 			for (int i = 0; i < 300; i++)
 			{
@@ -52,6 +53,10 @@ namespace CalvaZa.Tests
 		{
 			l_Server.Kill();
 			l_Server.WaitForExit();
+			foreach (string strSuffix in new[] { "", "-wal", "-shm" })
+			{
+				File.Delete(l_Database + strSuffix);
+			}
 		}
 	}
 
