@@ -3,6 +3,7 @@
 // (Microsoft.Data.Sqlite), one SQLite connection and transaction for each client connection.
 // It holds only what CalvaZa's SqlClient calls need.
 // Usage: SqlServer <port> <database file> <schema file>   (the schema runs when the file is new)
+// With STANDIN_TRACE set, it prints each batch it receives to standard error.
 using System.Data;
 using System.Globalization;
 using System.Net;
