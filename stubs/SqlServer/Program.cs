@@ -451,7 +451,6 @@ sealed class Session
 	{
 		DataTable schema = reader.GetSchemaTable();
 		var columns = new Column[reader.FieldCount];
-		var declared = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		for (int i = 0; i < columns.Length; i++)
 		{
 			DataRow info = schema.Rows[i];
