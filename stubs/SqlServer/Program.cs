@@ -183,7 +183,7 @@ sealed class Session
 					{
 						case 0x12: PreLogin(); break;
 						case 0x10: Login(); break;
-						case 0x01: Run(Encoding.Unicode.GetString(body, BitConverter.ToInt32(body, 0), body.Length - BitConverter.ToInt32(body, 0)), new List<SqliteParameter>(), false); break;
+						case 0x01: Run(Encoding.Unicode.GetString(body, BitConverter.ToInt32(body, 0), body.Length - BitConverter.ToInt32(body, 0)), new List<(string, object)>(), false); break;
 						case 0x03: Rpc(body); break;
 						case 0x0E: TransactionRequest(body); break;
 						case 0x06: Done(0x20, 0, 0); break;
@@ -342,8 +342,7 @@ sealed class Session
 			Done(Error, 0, 0, 0xFE);
 			return;
 		}
-		var parameters = values.Skip(2).Select(v => new SqliteParameter(v.Item1, v.Item2)).ToList();
-		if (Run((string)values[0].Item2, parameters, true))
+		if (Run((string)values[0].Item2, values.Skip(2).ToList(), true))
 		{
 			reply.U8(0x79);
 			reply.U32(0);
@@ -404,10 +403,10 @@ sealed class Session
 	}
 
 	// Runs a batch; false when a statement failed (the error is in the reply).
-	bool Run(string sql, List<SqliteParameter> parameters, bool inProcedure)
+	bool Run(string sql, List<(string, object)> parameters, bool inProcedure)
 	{
 		List<string> statements = TSql.Statements(sql);
-		if (Environment.GetEnvironmentVariable("STANDIN_TRACE") != null) Console.Error.WriteLine("SQL: " + sql + " | " + string.Join(", ", parameters.Select(p => p.ParameterName + "=" + p.Value)));
+		if (Environment.GetEnvironmentVariable("STANDIN_TRACE") != null) Console.Error.WriteLine("SQL: " + sql + " | " + string.Join(", ", parameters.Select(p => p.Item1 + "=" + p.Item2)));
 		foreach (string statement in statements)
 		{
 			string first = Regex.Match(statement, @"^\w+").Value.ToUpperInvariant();
@@ -424,7 +423,7 @@ sealed class Session
 			{
 				using var cmd = db.CreateCommand();
 				cmd.CommandText = statement;
-				foreach (SqliteParameter p in parameters) cmd.Parameters.Add(new SqliteParameter(p.ParameterName, p.Value));
+				foreach ((string name, object value) in parameters) cmd.Parameters.AddWithValue(name, value);
 				using SqliteDataReader reader = cmd.ExecuteReader();
 				if (reader.FieldCount > 0)
 				{
