@@ -110,6 +110,7 @@ namespace CalvaZa.LibElement
 					l_ReplyTime=System.DateTime.Now;
 					ErrorInfo="未找到ID所指定的FAQ记录";
 				}
+				sqlRdr.Close();
 			}
 			catch(Exception err)
 			{

@@ -44,6 +44,7 @@ namespace CalvaZa.LibElement
         public Tag()
             : base((int)ECTCTypes.Tag)
         {
+            l_MDOI = "";
         }
 
         /// <summary>
@@ -75,6 +76,7 @@ namespace CalvaZa.LibElement
                 {
                     this.ErrorInfo = "未找到ID所指定的网络资源记录";
                 }
+                dr.Close();
             }
             catch (Exception err)
             {

@@ -79,7 +79,7 @@ namespace CalvaZa.Office
             try
             {
                 string str = "DELETE FROM Office_Guestbook WHERE ID=" + this.l_ID;
-                SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str).Close();
                 flag = true;
             }
             catch (Exception exception)

@@ -25,8 +25,8 @@ namespace CalvaZa.Utility
 				string[] dd = new string[2101]; 
 
 				if(y > 2010 || y < 1901){ return false; }
-				//每年一个字符串：前12位依次表示正月至十二月的大小，"1"为30天，"0"为29天；
-				//第13位为闰月大小，第14位为闰月所在月份（十六进制，0表示无闰月），末4位为正月初一的公历月日
+				//每年一个字符串：前13位依次表示该年各月的大小，闰月紧接在所闰之月后面，"1"为30天，"0"为29天（无闰月时第13位不用）；
+				//第14位为闰月所在月份（十六进制，0表示无闰月），末4位为正月初一的公历月日
     
 				dd[1900] = "010010110110180131"; dd[1901] = "010010101110000219"; 
 				dd[1902] = "101001010111000208"; dd[1903] = "010100100110150129"; 
@@ -105,17 +105,17 @@ namespace CalvaZa.Utility
 				string shouA = dd[y];
 				// days is the 1-based lunar day and mc the 1-based lunar month, both starting at
 				// the first day of the year.
-				int days=1, mc = 1, day;
+				int days=1, mc = 1, day, pos = 0;
 				bool leap = false;
 
 				//--------------从正月初一逐日推算农历月、日及是否闰月------------
 				for (int l=1; l<=dayDiff; l++){
 					days = days + 1;
-					day = int.Parse(shouA.Substring(mc-1, 1));
+					day = int.Parse(shouA.Substring(pos, 1));
 					// A month ends when days reaches 30 plus its digit: 30 days when the digit is
-					// "1", 29 when it is "0". A leap month takes its length from character 12
-					// instead.
-					if(days == 30 + day || (leap && days == 30+int.Parse(shouA.Substring(12,1)))){
+					// "1", 29 when it is "0". pos counts the months already ended, so the digits
+					// are read in month order, the leap month in its place.
+					if(days == 30 + day){
 						// When the month just ended equals the hex leap-month digit, the same
 						// month number repeats once as the leap month before mc advances.
 						if (!leap && mc == Microsoft.VisualBasic.Conversion.Val("&H" + shouA.Substring(13,1))){
@@ -125,6 +125,7 @@ namespace CalvaZa.Utility
 							mc = mc + 1;
 						}
 						days = 1;
+						pos = pos + 1;
 					}     
 				}     
 

@@ -180,7 +180,6 @@ namespace CalvaZa.Tests
 			Tag objTag = new Tag();
 			objTag.Title = "小说";
 			objTag.HostID = 5;
-			objTag.MDOI = "m1";
 			Assert.True(objTag.Update());
 			Tag objLoaded = new Tag(objTag.ID);
 			Assert.Equal("小说", objLoaded.Title);
@@ -206,6 +205,25 @@ namespace CalvaZa.Tests
 			Assert.True(objLoaded.Delete());
 			Assert.Equal(0, new Tag(objTag.ID).ID);
 			Assert.Equal(0, Relations((int)ECTCTypes.Tag, objTag.ID));
+		}
+
+		[Fact]
+		public void LoadsAndDeletesGiveBackTheirPooledConnections()
+		{
+			FAQ objFaq = new FAQ();
+			objFaq.Title = "开馆时间";
+			Assert.True(objFaq.Update());
+			Tag objTag = new Tag();
+			objTag.Title = "期刊";
+			Assert.True(objTag.Update());
+			CalvaZa.Office.Guestbook objEntry = new CalvaZa.Office.Guestbook(0);
+			// the pool holds 100 connections, so a reader left open fails the 101st call
+			for (int i = 0; i < 110; i++)
+			{
+				Assert.Equal(objFaq.ID, new FAQ(objFaq.ID).ID);
+				Assert.Equal(objTag.ID, new Tag(objTag.ID).ID);
+				Assert.True(objEntry.Delete());
+			}
 		}
 
 		private static Taxon NewTaxon(string strTitle, int intSpaceID, int intParentID)

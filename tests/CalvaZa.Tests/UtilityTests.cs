@@ -15,6 +15,13 @@ namespace CalvaZa.Tests
 			Assert.Equal(new[] { "戊子", "七月", "初八", "鼠" }, new[] { y, m, d, s });
 			Assert.True(Calendar.GetYLDate(new DateTime(2000, 1, 1), ref y, ref m, ref d, ref s));
 			Assert.Equal("己卯", y);
+			// A leap month and the month after it take their own lengths from the table.
+			Assert.True(Calendar.GetYLDate(new DateTime(2009, 6, 23), ref y, ref m, ref d, ref s));
+			Assert.Equal(new[] { "闰五月", "初一" }, new[] { m, d });
+			Assert.True(Calendar.GetYLDate(new DateTime(2009, 7, 22), ref y, ref m, ref d, ref s));
+			Assert.Equal(new[] { "六月", "初一" }, new[] { m, d });
+			Assert.True(Calendar.GetYLDate(new DateTime(2006, 9, 22), ref y, ref m, ref d, ref s));
+			Assert.Equal(new[] { "八月", "初一" }, new[] { m, d });
 			Assert.False(Calendar.GetYLDate(new DateTime(2011, 3, 1), ref y, ref m, ref d, ref s));
 		}
 
