@@ -114,6 +114,7 @@ namespace CalvaZa.LibElement
 			}
 			catch(Exception err)
 			{
+				Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err);
 				ErrorInfo=Microsoft.VisualBasic.Information.Err().Description;
 				CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(err,"");
 			}
@@ -166,6 +167,7 @@ namespace CalvaZa.LibElement
 			}
 			catch(Exception err)
 			{
+				Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err);
 				ErrorInfo=Microsoft.VisualBasic.Information.Err().Description;
 				CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(err,"");
 			}
@@ -220,6 +222,7 @@ namespace CalvaZa.LibElement
 				}
 				catch(Exception err1)
 				{
+					Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err1);
 					trans.Rollback();
 					ErrorInfo=Microsoft.VisualBasic.Information.Err().Description;
 					CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(err1,"");
@@ -231,6 +234,7 @@ namespace CalvaZa.LibElement
 			}
 			catch(Exception err)
 			{
+				Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err);
 				ErrorInfo=Microsoft.VisualBasic.Information.Err().Description;
 				CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(err,"");
 			}

@@ -9,6 +9,7 @@ namespace CalvaZa.LibElement
     using CalvaZa.Log;
     using CalvaZa.Role;
     using Microsoft.VisualBasic;
+    using Microsoft.VisualBasic.CompilerServices;
     using System.Web;
 
     /// <summary>
@@ -112,6 +113,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception exception)
             {
+                ProjectData.SetProjectError(exception);
                 this.l_ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
             }
@@ -142,18 +144,22 @@ namespace CalvaZa.LibElement
                     {
                         string str = "DELETE FROM Sitemap_uMainMenu WHERE ID=" + this.l_ID;
                         command.CommandText = str;
-                        command.ExecuteNonQuery();
+                        int num = command.ExecuteNonQuery();
                         // Closes the gap left by the removed entry: with siblings 1..5 and index 3
-                        // removed, 4 and 5 become 3 and 4.
+                        // removed, 4 and 5 become 3 and 4. When no row was removed there is no gap.
                         str = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex-1 WHERE ParentNodeID=" + this.l_ParentNodeID;
                         str = str + " AND NodeIndex>" + this.l_NodeIndex;
                         command.CommandText = str;
-                        command.ExecuteNonQuery();
+                        if (num > 0)
+                        {
+                            command.ExecuteNonQuery();
+                        }
                         transaction.Commit();
                         flag = true;
                     }
                     catch (Exception exception)
                     {
+                        ProjectData.SetProjectError(exception);
                         transaction.Rollback();
                         this.ErrorInfo = Information.Err().Description;
                         ErrorProcessor.sfWriteErrorLog(exception, "");
@@ -163,6 +169,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception exception2)
             {
+                ProjectData.SetProjectError(exception2);
                 this.l_ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception2, "");
             }
@@ -209,6 +216,7 @@ namespace CalvaZa.LibElement
                     }
                     catch (Exception exception)
                     {
+                        ProjectData.SetProjectError(exception);
                         transaction.Rollback();
                         this.ErrorInfo = Information.Err().Description;
                         ErrorProcessor.sfWriteErrorLog(exception, "");
@@ -222,6 +230,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception exception2)
             {
+                ProjectData.SetProjectError(exception2);
                 this.l_ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception2, "");
             }
@@ -263,6 +272,7 @@ namespace CalvaZa.LibElement
                     }
                     catch (Exception exception)
                     {
+                        ProjectData.SetProjectError(exception);
                         transaction.Rollback();
                         this.ErrorInfo = Information.Err().Description;
                         ErrorProcessor.sfWriteErrorLog(exception, "");
@@ -276,6 +286,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception exception2)
             {
+                ProjectData.SetProjectError(exception2);
                 this.l_ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception2, "");
             }
@@ -327,11 +338,13 @@ namespace CalvaZa.LibElement
             }
             catch (SqlException exception)
             {
+                ProjectData.SetProjectError(exception);
                 this.l_ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
             }
             catch (Exception exception2)
             {
+                ProjectData.SetProjectError(exception2);
                 this.l_ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception2, "");
             }

@@ -9,6 +9,7 @@ namespace CalvaZa.LibElement
     using CalvaZa.Log;
     using CalvaZa.Role;
     using Microsoft.VisualBasic;
+    using Microsoft.VisualBasic.CompilerServices;
     using System.Web;
 
     /// <summary>
@@ -63,6 +64,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception exception)
             {
+                ProjectData.SetProjectError(exception);
                 base.ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
             }
@@ -123,6 +125,7 @@ namespace CalvaZa.LibElement
                 }
                 catch (Exception exception)
                 {
+                    ProjectData.SetProjectError(exception);
                     transaction.Rollback();
                     base.ErrorInfo = Information.Err().Description;
                     ErrorProcessor.sfWriteErrorLog(exception, "");
@@ -131,6 +134,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception exception2)
             {
+                ProjectData.SetProjectError(exception2);
                 base.ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception2, "");
             }
@@ -206,6 +210,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception exception)
             {
+                ProjectData.SetProjectError(exception);
                 base.ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
             }

@@ -202,6 +202,7 @@ namespace CalvaZa.LibElement
 			}
 			catch(Exception err)
 			{
+				Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err);
 				ErrorInfo=Microsoft.VisualBasic.Information.Err().Description;
 				CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(err,"");
 			}
@@ -271,8 +272,9 @@ namespace CalvaZa.LibElement
 			}
 			catch(SqlException err1)
 			{
-				// Err().Number 5 is reported as a duplicate page and is not logged. Every other
-				// SQL error is logged.
+				Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err1);
+				// Err().Number 5, which the VB runtime gives a SqlException, is reported as a
+				// duplicate page and is not logged. Any other number is logged.
 				if (Microsoft.VisualBasic.Information.Err().Number==5)
 				{
 					ErrorInfo="库中已经存在相同的页面";
@@ -286,6 +288,7 @@ namespace CalvaZa.LibElement
 			}
 			catch(Exception err)
 			{
+				Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err);
 				ErrorInfo=Microsoft.VisualBasic.Information.Err().Description;
 				CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(err,"");
 				return false;
@@ -329,13 +332,17 @@ namespace CalvaZa.LibElement
 					{
 						string strSql="DELETE FROM Sitemap_Page WHERE ID="+ID;
 						cmd.CommandText=strSql;
-						cmd.ExecuteNonQuery();
+						int intDeleted=cmd.ExecuteNonQuery();
 						// Closes the gap left among siblings. Indices are 1-based and contiguous:
-						// with siblings 1..4, deleting index 2 turns 3 and 4 into 2 and 3.
+						// with siblings 1..4, deleting index 2 turns 3 and 4 into 2 and 3. When no
+						// row was removed there is no gap.
 						strSql="UPDATE Sitemap_Page SET NodeIndex=NodeIndex-1 WHERE ParentNodeID="+l_ParentNodeID;
 						strSql+=" AND NodeIndex>"+l_NodeIndex;
 						cmd.CommandText=strSql;
-						cmd.ExecuteNonQuery();
+						if (intDeleted>0)
+						{
+							cmd.ExecuteNonQuery();
+						}
 						strSql="DELETE FROM Element_Relation WHERE " +
 							"(SCode="+(int)CalvaZa.Common.AppConst.IntEnum.SRT_SITEMAP+" AND SID="+ID+") OR " +
 							"(DCode="+(int)CalvaZa.Common.AppConst.IntEnum.SRT_SITEMAP+" AND DID="+ID+")";
@@ -352,6 +359,7 @@ namespace CalvaZa.LibElement
 					}
 					catch(Exception err1)
 					{
+						Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err1);
 						trans.Rollback();
 						ErrorInfo=Microsoft.VisualBasic.Information.Err().Description;
 						CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(err1,"");
@@ -365,6 +373,7 @@ namespace CalvaZa.LibElement
 			}
 			catch(Exception err)
 			{
+				Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err);
 				ErrorInfo=Microsoft.VisualBasic.Information.Err().Description;
 				CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(err,"");
 				return false;
@@ -423,6 +432,7 @@ namespace CalvaZa.LibElement
 					}
 					catch(Exception err1)
 					{
+						Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err1);
 						trans.Rollback();
 						ErrorInfo=Microsoft.VisualBasic.Information.Err().Description;
 						CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(err1,"");
@@ -436,6 +446,7 @@ namespace CalvaZa.LibElement
 			}
 			catch(Exception err)
 			{
+				Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err);
 				ErrorInfo=Microsoft.VisualBasic.Information.Err().Description;
 				CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(err,"");
 				return false;
@@ -491,6 +502,7 @@ namespace CalvaZa.LibElement
 					}
 					catch(Exception err1)
 					{
+						Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err1);
 						trans.Rollback();
 						ErrorInfo=Microsoft.VisualBasic.Information.Err().Description;
 						CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(err1,"");
@@ -509,6 +521,7 @@ namespace CalvaZa.LibElement
 			}
 			catch(Exception err)
 			{
+				Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err);
 				ErrorInfo=Microsoft.VisualBasic.Information.Err().Description;
 				CalvaZa.Common.ErrorProcessor.sfWriteErrorLog(err,"");
 				return false;

@@ -54,6 +54,7 @@ namespace CalvaZa.LibElement
         public Tag(int intID)
             : base((int)ECTCTypes.Tag)
         {
+            l_MDOI = "";
             try
             {
                 string strSQL = "SELECT * FROM Element_Tag WHERE ID=" + intID;
@@ -80,6 +81,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception err)
             {
+                Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err);
                 this.ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(err, "");
             }
@@ -131,6 +133,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception err)
             {
+                Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err);
                 this.ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(err, "");
                 return false;
@@ -169,6 +172,7 @@ namespace CalvaZa.LibElement
                 }
                 catch (Exception err)
                 {
+                    Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err);
                     tran.Rollback();
                     this.ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
                     ErrorProcessor.sfWriteErrorLog(err, "");
@@ -178,6 +182,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception Err)
             {
+                Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(Err);
                 this.ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(Err, "");
                 return false;

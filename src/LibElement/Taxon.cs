@@ -236,6 +236,7 @@ namespace CalvaZa.LibElement
             {
                 // Failures are not rethrown; callers must check ErrorInfo, because the instance
                 // stays usable with default or partly loaded values.
+                Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
                 l_ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(ex, "");
             }
@@ -317,6 +318,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception ex)
             {
+                Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
                 l_ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(ex, "");
             }
@@ -359,9 +361,9 @@ namespace CalvaZa.LibElement
                 tReader.Close();
 
 
-                // If the code was not found, l_ID is still 0 here, so this counts the top-level
-                // entries of all spaces instead of nothing.
-                tSql = "SELECT ID FROM Element_Taxon WHERE ParentID=" + l_ID;
+                // If the code was not found, l_ID is still 0 here; ParentID>0 keeps the top-level
+                // entries of every space from being taken as its children.
+                tSql = "SELECT ID FROM Element_Taxon WHERE ParentID=" + l_ID + " AND ParentID>0";
                 tReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, tSql);
                 l_ChildNumber = 0;
                 while (tReader.Read() == true)
@@ -374,6 +376,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception ex)
             {
+                Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
                 l_ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(ex, "");
             }
@@ -434,6 +437,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception ex)
             {
+                Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
                 l_ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(ex, "");
             }
@@ -483,13 +487,16 @@ namespace CalvaZa.LibElement
                 {
                     tSql = "DELETE FROM Element_Taxon WHERE ID=" + l_ID;
                     tCommand.CommandText = tSql;
-                    tCommand.ExecuteNonQuery();
+                    int tDeleted = tCommand.ExecuteNonQuery();
 
                     // Closes the gap left in the sort order. Example: deleting SortNumber 2 of 4
-                    // siblings turns 3 and 4 into 2 and 3.
+                    // siblings turns 3 and 4 into 2 and 3. When no row was removed there is no gap.
                     tSql = "UPDATE Element_Taxon SET SortNumber=SortNumber-1 WHERE SortNumber>" + l_SortNumber + " AND  ParentID=" + l_ParentID + " AND SpaceID=" + l_SpaceID;
                     tCommand.CommandText = tSql;
-                    tCommand.ExecuteNonQuery();
+                    if (tDeleted > 0)
+                    {
+                        tCommand.ExecuteNonQuery();
+                    }
 
                     // Removes links where this entry is either the source or the destination.
                     tSql = "DELETE FROM Element_Relation WHERE (SCode=" + (int)ElementType.Taxon + " AND SID=" + l_ID + ") OR (DCode=" + (int)ElementType.Taxon + " AND DID=" + l_ID + ")";
@@ -502,6 +509,7 @@ namespace CalvaZa.LibElement
                 }
                 catch (Exception ex)
                 {
+                    Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
                     tTransaction.Rollback();
                     l_ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
                     ErrorProcessor.sfWriteErrorLog(ex, "");
@@ -510,6 +518,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception ex)
             {
+                Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
                 l_ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(ex, "");
             }
@@ -578,6 +587,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception e)
             {
+                Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(e);
                 l_ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(e, "");
                 tReturnValue = false;

@@ -9,6 +9,7 @@ namespace CalvaZa.LibElement
     using CalvaZa.Log;
     using CalvaZa.Role;
     using Microsoft.VisualBasic;
+    using Microsoft.VisualBasic.CompilerServices;
     using System.Web;
 
     /// <summary>
@@ -81,6 +82,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception exception)
             {
+                ProjectData.SetProjectError(exception);
                 this.l_ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
             }
@@ -127,6 +129,7 @@ namespace CalvaZa.LibElement
                 }
                 catch (Exception exception)
                 {
+                    ProjectData.SetProjectError(exception);
                     transaction.Rollback();
                     this.l_ErrorInfo = Information.Err().Description;
                     ErrorProcessor.sfWriteErrorLog(exception, "");
@@ -135,6 +138,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception exception2)
             {
+                ProjectData.SetProjectError(exception2);
                 this.l_ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception2, "");
             }
@@ -178,10 +182,12 @@ namespace CalvaZa.LibElement
                 adapter.Update(t);
                 flag = true;
             }
-            catch (SqlException)
+            catch (SqlException exception)
             {
-                // Error number 5 is mapped to a duplicate-code message; any other SQL error passes
-                // its description through, and neither case is written to the error log.
+                ProjectData.SetProjectError(exception);
+                // Error number 5, which the VB runtime gives a SqlException, is mapped to a
+                // duplicate-code message; any other number passes its description through, and
+                // neither case is written to the error log.
                 if (Information.Err().Number == 5)
                 {
                     this.l_ErrorInfo = "相同代码的分类已经存在";
@@ -193,6 +199,7 @@ namespace CalvaZa.LibElement
             }
             catch (Exception exception)
             {
+                ProjectData.SetProjectError(exception);
                 this.l_ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
             }
@@ -252,6 +259,14 @@ namespace CalvaZa.LibElement
             set
             {
                 this.l_SubIDs = value;
+            }
+        }
+
+        public string ErrorInfo
+        {
+            get
+            {
+                return this.l_ErrorInfo;
             }
         }
     }

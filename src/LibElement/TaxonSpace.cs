@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
 using CalvaZa.Common;
 
 namespace CalvaZa.LibElement
@@ -54,8 +55,10 @@ namespace CalvaZa.LibElement
 			}
 			catch (Exception ex)
 			{
-				// Information.Err() is the Visual Basic runtime's last-error object; its
-				// Description is kept for the caller.
+				// Information.Err() is the Visual Basic runtime's last-error object, filled by
+				// SetProjectError as a VB catch block fills it; its Description is kept for the
+				// caller.
+				ProjectData.SetProjectError(ex);
 				this.ErrorInfo = Information.Err().Description;
 				ErrorProcessor.sfWriteErrorLog(ex);
 			}
@@ -115,8 +118,9 @@ namespace CalvaZa.LibElement
 				objAdapter.Update(objDataSet, "Element_TaxonSpace");
 				boolResultOK = true;
 			}
-			catch (SqlException)
+			catch (SqlException ex)
 			{
+				ProjectData.SetProjectError(ex);
 				// Error number 5 is reported as an existing scheme with the same name. This branch
 				// sets ErrorInfo but writes nothing to the error log.
 				if (Information.Err().Number == 5)
@@ -130,6 +134,7 @@ namespace CalvaZa.LibElement
 			}
 			catch (Exception ex)
 			{
+				ProjectData.SetProjectError(ex);
 				this.ErrorInfo = Information.Err().Description;
 				ErrorProcessor.sfWriteErrorLog(ex);
 			}
@@ -178,6 +183,7 @@ namespace CalvaZa.LibElement
 				}
                 catch (Exception ex)
                 {
+                    ProjectData.SetProjectError(ex);
                     //回滚Transaction
                     objTransaction.Rollback();
 
@@ -189,6 +195,7 @@ namespace CalvaZa.LibElement
 			}
             catch (Exception ex)
             {
+                ProjectData.SetProjectError(ex);
                 this.ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(ex);
             }

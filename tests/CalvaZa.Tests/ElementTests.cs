@@ -55,6 +55,8 @@ namespace CalvaZa.Tests
 			Assert.Equal(0, new FAQ(objFaq.ID).ID);
 			Assert.Equal(0, Relations((int)AppConst.IntEnum.SRT_QA, objFaq.ID));
 			Assert.Equal(0, Accessories(objFaq.ID, "FAQ"));
+			Assert.False(objLoaded.Update());
+			Assert.NotEqual("", objLoaded.ErrorInfo);
 		}
 
 		private static myMenuItem MenuItem(string strTitle, int intParentID, int intNodeIndex)
@@ -94,6 +96,9 @@ namespace CalvaZa.Tests
 			Assert.True(new myMenuItem(objC.ID).Delete());
 			Assert.Equal("B1,A2", Db.Order("Sitemap_uMainMenu", "ParentNodeID=" + objParent.ID, "NodeIndex"));
 			Assert.Equal(2, new myMenuItem(objA.ID).NodeIndex);
+			// a missing item deletes nothing and leaves the other indices alone
+			Assert.True(new myMenuItem(objC.ID).Delete());
+			Assert.Equal(1, new myMenuItem(objParent.ID).NodeIndex);
 		}
 
 		[Fact]
@@ -172,6 +177,8 @@ namespace CalvaZa.Tests
 			Assert.Equal("B1,A2", Db.Order("Sitemap_Page", "ParentNodeID=" + objParent.ID, "NodeIndex"));
 			Assert.Equal(0, Relations((int)AppConst.IntEnum.SRT_SITEMAP, objC.ID));
 			Assert.Equal(0, Accessories(objC.ID, "PageNode"));
+			Assert.True(new PageNode(objC.ID).Delete());
+			Assert.Equal(1, new PageNode(objParent.ID).NodeIndex);
 		}
 
 		[Fact]
@@ -205,6 +212,9 @@ namespace CalvaZa.Tests
 			Assert.True(objLoaded.Delete());
 			Assert.Equal(0, new Tag(objTag.ID).ID);
 			Assert.Equal(0, Relations((int)ECTCTypes.Tag, objTag.ID));
+			Tag objNew = new Tag(objTag.ID);
+			objNew.Title = "诗歌";
+			Assert.True(objNew.Update());
 		}
 
 		[Fact]
@@ -255,6 +265,9 @@ namespace CalvaZa.Tests
 			Assert.Equal("B", new Taxon(objB.ID, intSpace).Title);
 			Assert.Equal(0, new Taxon(objB.ID, intSpace + 1).ID);
 			Assert.Equal(objB.ID, new Taxon("B" + intSpace, intSpace).ID);
+			// an unknown code has no children, so its Delete leaves the top level alone
+			Assert.True(new Taxon("none", intSpace).Delete());
+			Assert.Equal(objParent.ID, new Taxon(objParent.ID).ID);
 
 			Assert.True(new Taxon(objA.ID).MoveUp());
 			Assert.True(new Taxon(objC.ID).MoveDown());
@@ -263,10 +276,16 @@ namespace CalvaZa.Tests
 			Assert.Equal("B1,C2,A3", Db.Order("Element_Taxon", "ParentID=" + objParent.ID, "SortNumber"));
 
 			Relate((int)ElementType.Taxon, objChild.ID);
-			Assert.True(new Taxon(objB.ID).Delete());
+			Taxon objLoadedB = new Taxon(objB.ID);
+			Assert.True(objLoadedB.Delete());
+			Assert.Equal("C1,A2", Db.Order("Element_Taxon", "ParentID=" + objParent.ID, "SortNumber"));
+			// deleted again, it removes nothing and leaves the sort order alone
+			Assert.True(objLoadedB.Delete());
 			Assert.Equal("C1,A2", Db.Order("Element_Taxon", "ParentID=" + objParent.ID, "SortNumber"));
 			Assert.Equal(0, new Taxon(objChild.ID).ID);
 			Assert.Equal(0, Relations((int)ElementType.Taxon, objChild.ID));
+			Assert.False(objChild.Update());
+			Assert.NotEqual("", objChild.ErrorInfo);
 		}
 
 		[Fact]
@@ -293,6 +312,8 @@ namespace CalvaZa.Tests
 			Assert.True(objLoaded.Delete());
 			Assert.Equal(0, new TaxonCLC(objGrandChild.ID).ID);
 			Assert.Equal(0, new TaxonCLC(objRoot.ID).ID);
+			Assert.False(objGrandChild.Update());
+			Assert.NotEqual("", objGrandChild.ErrorInfo);
 		}
 
 		[Fact]
@@ -312,6 +333,8 @@ namespace CalvaZa.Tests
 			Assert.Equal(0, new TaxonSpace(objSpace.ID).ID);
 			Assert.Equal(0, Db.Count("SELECT COUNT(ID) FROM Element_Taxon WHERE SpaceID=" + objSpace.ID));
 			Assert.Equal(0, Relations(-5, objSpace.ID));
+			Assert.False(objLoaded.Update());
+			Assert.NotEqual("", objLoaded.ErrorInfo);
 		}
 	}
 }
