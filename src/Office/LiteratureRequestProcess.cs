@@ -173,13 +173,13 @@ namespace CalvaZa.Office
                     SqlDataReader tReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, tSql);
                     if (tReader.Read() == true)
                     {
-                        l_ID = (int)tReader["ID"];
                         l_RequestID = (int)tReader["RequestID"];
                         l_ProcessTime = (DateTime)tReader["ProcessTime"];
                         l_Processor = (string)tReader["Processor"];
                         l_OldState = (int)tReader["OldState"];
                         l_NewState = (int)tReader["NewState"];
                         l_ProcessInfo = (string)tReader["ProcessInfo"];
+                        l_ID = (int)tReader["ID"];
                     }
                     else
                     {

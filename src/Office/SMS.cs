@@ -141,10 +141,9 @@ namespace CalvaZa.Office
                     SqlDataReader objDataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSqlText);
 					if (objDataReader.Read())
 					{
-						l_ID = pID;
 						// The direct casts expect non-null columns. A DBNull throws, and the error
-						// is logged into ErrorInfo. ID has already been set to pID, while later
-						// fields keep their defaults.
+						// is logged into ErrorInfo. ID is set to pID only after every field is read,
+						// so a half-loaded message is never written back over the stored one.
 						l_Sender = (Int32)objDataReader["Sender"];
 						l_Acceptor = (Int32)objDataReader["Acceptor"];
 						l_SenderName = (String)objDataReader["SenderName"];
@@ -156,6 +155,7 @@ namespace CalvaZa.Office
 						l_bDelByAcceptor = (Boolean)objDataReader["bDelByAcceptor"];
 						l_Topic = (String)objDataReader["Topic"];
 						l_Content = (String)objDataReader["Content"];
+						l_ID = pID;
 					}
 					objDataReader.Close();
 				}

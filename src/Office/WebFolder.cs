@@ -111,6 +111,11 @@ namespace CalvaZa.Office
 		{
 			try
 			{
+				// ID 0 is no stored folder: its "children" would be every top-level folder.
+				if (l_ID == 0)
+				{
+					return true;
+				}
 				//首先递归删除所有子节点
 				String strSqlText = "SELECT * FROM Office_WebFolder WHERE ParentID=" + l_ID;
                 SqlDataReader objDataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSqlText);
@@ -120,6 +125,7 @@ namespace CalvaZa.Office
                     WebFolder objWebFolder = new WebFolder((Int32)objDataReader["ID"]);
                     if (!objWebFolder.Delete())
                     {
+                        objDataReader.Close();
                         return false;
                     }
                 }
@@ -189,6 +195,11 @@ namespace CalvaZa.Office
 		{
 			try
 			{
+				// ID 0 is no stored folder: its files and subfolders would be every top-level one.
+				if (l_ID == 0)
+				{
+					return true;
+				}
 				//设置此目录下的所有文件的ShareDegree
 				String strSqlText = "UPDATE Office_WebFolderFile SET ShareDegree=" + ((bShare == true) ? 1 : 0) + " WHERE FolderID=" + l_ID;
                 SqlHelper.ExecuteNonQuery(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSqlText);
@@ -203,6 +214,7 @@ namespace CalvaZa.Office
                     {
                         // A failing subfolder ends the walk. Files and folders updated so far keep
                         // the new value.
+                        objDataReader.Close();
                         return false;
                     }
                 }

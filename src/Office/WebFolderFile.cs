@@ -258,8 +258,8 @@ namespace CalvaZa.Office
 				if (l_Title == "")
 				{
 					// Replace removes every occurrence of the extension. For example, "report.doc"
-					// with ".doc" gives the title "report".
-					l_Title = l_FileName.Replace(l_FileExtend, "");
+					// with ".doc" gives the title "report"; a name without extension stays whole.
+					l_Title = (l_FileExtend == "") ? l_FileName : l_FileName.Replace(l_FileExtend, "");
 				}
 				objDataTable.Rows[0]["FileName"] = l_FileName;
 				objDataTable.Rows[0]["FileExtend"] = l_FileExtend;

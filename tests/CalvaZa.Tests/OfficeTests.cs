@@ -136,6 +136,11 @@ namespace CalvaZa.Tests
 			Assert.Equal(1, Db.Count("SELECT ShareDegree FROM Office_WebFolderFile WHERE FolderID=" + objSubSub.ID));
 			Assert.True(new WebFolder(objRoot.ID).ShareToPublic(false));
 			Assert.Equal(0, Db.Count("SELECT ShareDegree FROM Office_WebFolderFile WHERE FolderID=" + objSubSub.ID));
+			// a folder not found (ID 0) has no subfolders: the top-level folders stay as they are
+			Assert.True(new WebFolder(987654).ShareToPublic(true));
+			Assert.Equal(0, new WebFolder(objRoot.ID).ShareDegree);
+			Assert.True(new WebFolder(987654).Delete());
+			Assert.Equal(objRoot.ID, new WebFolder(objRoot.ID).ID);
 
 			Assert.True(new WebFolder(objRoot.ID).Delete());
 			Assert.Equal(0, new WebFolder(objSubSub.ID).ID);
@@ -167,6 +172,13 @@ namespace CalvaZa.Tests
 			Assert.False(File.Exists(strStored));
 			Assert.Equal(0, Db.Count("SELECT COUNT(ID) FROM Common_Accessories WHERE HostType='WebFolderFile' AND HostID=" + objFile.ID));
 			Assert.Equal(0, new WebFolderFile(objFile.ID).ID);
+
+			// a name without extension is the title as it is
+			objPosted = UploadRequest.Post("README", "text/plain", bytContent);
+			objFile = new WebFolderFile(0);
+			Assert.True(objFile.Upload(ref objPosted));
+			Assert.True(objFile.Update());
+			Assert.Equal("README", new WebFolderFile(objFile.ID).Title);
 		}
 	}
 }
