@@ -27,7 +27,7 @@ namespace CalvaZa.LibElement
             set { l_HostType = value; }
         }
 
-        private string l_MDOI;
+        private string l_MDOI = "";
         public string MDOI
         {
             get { return l_MDOI; }
@@ -44,7 +44,6 @@ namespace CalvaZa.LibElement
         public Tag()
             : base((int)ECTCTypes.Tag)
         {
-            l_MDOI = "";
         }
 
         /// <summary>
@@ -54,7 +53,6 @@ namespace CalvaZa.LibElement
         public Tag(int intID)
             : base((int)ECTCTypes.Tag)
         {
-            l_MDOI = "";
             try
             {
                 string strSQL = "SELECT * FROM Element_Tag WHERE ID=" + intID;
