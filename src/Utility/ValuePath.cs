@@ -22,8 +22,7 @@ namespace CalvaZa.Utility
 		{
 			get
 			{
-				string[] functionReturnValue = l_ValueArray;
-				return functionReturnValue;
+				return l_ValueArray;
 			}
 			
 		}
@@ -32,18 +31,16 @@ namespace CalvaZa.Utility
 		{
 			get
 			{
-				int functionReturnValue = l_PathLevel;
-				return functionReturnValue;
+				return l_PathLevel;
 			}
 			
 		}
 
-		public string ValuePath_Renamed
+		public string Path
 		{
 			get
 			{
-				string functionReturnValue = l_ValuePath;
-				return functionReturnValue;
+				return l_ValuePath;
 			}
 			
 		}

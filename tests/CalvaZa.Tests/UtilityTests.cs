@@ -40,9 +40,9 @@ namespace CalvaZa.Tests
 			Assert.Equal(3, path.PathLevel);
 			Assert.Equal("a/b", path.SubLevelPath(2));
 			path.ReplaceValue("x", 1);
-			Assert.Equal("a/x/c", path.ValuePath_Renamed);
+			Assert.Equal("a/x/c", path.Path);
 			path.ReplaceValue("y", 3);
-			Assert.Equal("a/x/c", path.ValuePath_Renamed);
+			Assert.Equal("a/x/c", path.Path);
 		}
 	}
 }
