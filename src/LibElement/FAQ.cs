@@ -20,8 +20,7 @@ namespace CalvaZa.LibElement
 		{
 			get
 			{
-				string ret=l_UDC;
-				return ret;
+				return l_UDC;
 			}
 			set
 			{
@@ -33,8 +32,7 @@ namespace CalvaZa.LibElement
 		{
 			get
 			{
-				string ret=l_Content;
-				return ret;
+				return l_Content;
 			}
 			set
 			{
@@ -45,8 +43,7 @@ namespace CalvaZa.LibElement
 		{
 			get
 			{
-				string ret=l_Link;
-				return ret;
+				return l_Link;
 			}
 			set
 			{

@@ -24,8 +24,7 @@ namespace CalvaZa.LibElement
 		{
 			get
 			{
-				string ret=l_Url;
-				return ret;
+				return l_Url;
 			}
 			set
 			{
@@ -36,8 +35,7 @@ namespace CalvaZa.LibElement
 		{
 			get
 			{
-				string ret=l_Target;
-				return ret;
+				return l_Target;
 			}
 			set
 			{
@@ -48,8 +46,7 @@ namespace CalvaZa.LibElement
 		{
 			get
 			{
-				string ret=l_Content;
-				return ret;
+				return l_Content;
 			}
 			set
 			{
@@ -60,8 +57,7 @@ namespace CalvaZa.LibElement
 		{
 			get
 			{
-				string ret=l_Description;
-				return ret;
+				return l_Description;
 			}
 			set
 			{
@@ -73,8 +69,7 @@ namespace CalvaZa.LibElement
 		{
 			get
 			{
-				bool ret=l_IsSystemNode;
-				return ret;
+				return l_IsSystemNode;
 			}
 			set
 			{
@@ -85,8 +80,7 @@ namespace CalvaZa.LibElement
 		{
 			get
 			{
-				int ret=l_ParentNodeID;
-				return ret;
+				return l_ParentNodeID;
 			}
 			set
 			{
@@ -97,8 +91,7 @@ namespace CalvaZa.LibElement
 		{
 			get
 			{
-				int ret=l_NodeIndex;
-				return ret;
+				return l_NodeIndex;
 			}
 			set
 			{
@@ -109,8 +102,7 @@ namespace CalvaZa.LibElement
 		{
 			get
 			{
-				int ret=l_ChildPages;
-				return ret;
+				return l_ChildPages;
 			}
 		}
 		#endregion

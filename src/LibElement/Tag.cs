@@ -37,7 +37,7 @@ namespace CalvaZa.LibElement
         private bool l_Deleted;
         public bool Deleted
         {
-            get { bool l_result = l_Deleted; return l_result; }
+            get { return l_Deleted; }
             set { l_Deleted = value; }
         }
 

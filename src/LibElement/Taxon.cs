@@ -90,8 +90,7 @@ namespace CalvaZa.LibElement
         {
             get
             {
-                int functionReturnValue = l_ParentID;
-                return functionReturnValue;
+                return l_ParentID;
             }
             set
             {

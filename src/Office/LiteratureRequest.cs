@@ -54,8 +54,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                int functionReturnValue = l_ID;
-                return functionReturnValue;
+                return l_ID;
             }
         }
 
@@ -66,8 +65,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                int functionReturnValue = l_UserID;
-                return functionReturnValue;
+                return l_UserID;
             }
             set
             {
@@ -82,8 +80,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                DateTime functionReturnValue = l_PostTime;
-                return functionReturnValue;
+                return l_PostTime;
             }
         }
 
@@ -94,8 +91,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_Title;
-                return functionReturnValue;
+                return l_Title;
             }
             set
             {
@@ -110,8 +106,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_Publisher;
-                return functionReturnValue;
+                return l_Publisher;
             }
             set
             {
@@ -126,8 +121,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_Author;
-                return functionReturnValue;
+                return l_Author;
             }
             set
             {
@@ -142,8 +136,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_Version;
-                return functionReturnValue;
+                return l_Version;
             }
             set
             {
@@ -158,8 +151,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_Language;
-                return functionReturnValue;
+                return l_Language;
             }
             set
             {
@@ -174,8 +166,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_IdSchema;
-                return functionReturnValue;
+                return l_IdSchema;
             }
             set
             {
@@ -190,8 +181,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_Identifier;
-                return functionReturnValue;
+                return l_Identifier;
             }
             set
             {
@@ -206,8 +196,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_LiteratureType;
-                return functionReturnValue;
+                return l_LiteratureType;
             }
             set
             {
@@ -222,8 +211,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_PipeTip;
-                return functionReturnValue;
+                return l_PipeTip;
             }
             set
             {
@@ -238,8 +226,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_Memo;
-                return functionReturnValue;
+                return l_Memo;
             }
             set
             {
@@ -255,8 +242,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                DateTime functionReturnValue = l_Limitation;
-                return functionReturnValue;
+                return l_Limitation;
             }
             set
             {
@@ -272,8 +258,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                int functionReturnValue = l_State;
-                return functionReturnValue;
+                return l_State;
             }
             set
             {
@@ -289,8 +274,7 @@ namespace CalvaZa.Office
             get
             {
                 // A State outside 0 to 6 throws IndexOutOfRangeException here.
-                string functionReturnValue = ProcessStateInfo[l_State];
-                return functionReturnValue;
+                return ProcessStateInfo[l_State];
             }
         }
 
@@ -301,8 +285,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_ErrorInfo;
-                return functionReturnValue;
+                return l_ErrorInfo;
             }
         }
 		#endregion

@@ -33,8 +33,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                int functionReturnValue = l_ID;
-                return functionReturnValue;
+                return l_ID;
             }
         }
 
@@ -45,8 +44,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                int functionReturnValue = l_RequestID;
-                return functionReturnValue;
+                return l_RequestID;
             }
             set
             {
@@ -61,8 +59,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                DateTime functionReturnValue = l_ProcessTime;
-                return functionReturnValue;
+                return l_ProcessTime;
             }
             set
             {
@@ -77,8 +74,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_Processor;
-                return functionReturnValue;
+                return l_Processor;
             }
             set
             {
@@ -93,8 +89,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                int functionReturnValue = l_OldState;
-                return functionReturnValue;
+                return l_OldState;
             }
             set
             {
@@ -109,8 +104,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                int functionReturnValue = l_NewState;
-                return functionReturnValue;
+                return l_NewState;
             }
             set
             {
@@ -125,8 +119,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_ProcessInfo;
-                return functionReturnValue;
+                return l_ProcessInfo;
             }
             set
             {
@@ -141,8 +134,7 @@ namespace CalvaZa.Office
         {
             get
             {
-                string functionReturnValue = l_ErrorInfo;
-                return functionReturnValue;
+                return l_ErrorInfo;
             }
         }
 		#endregion
