@@ -139,18 +139,18 @@ namespace CalvaZa.LibElement
 
 				string strConnection=CalvaZa.Common.AppConfig.UdfConfig["ConnectionString"];
 				string strSql="SELECT * FROM Element_Faq WHERE ID="+ID;
-				System.Data.SqlClient.SqlDataAdapter daUiSet = new SqlDataAdapter(strSql,strConnection);
-				System.Data.SqlClient.SqlCommandBuilder cbInfoSet=new SqlCommandBuilder(daUiSet);
-				cbInfoSet.QuotePrefix="[";
-				cbInfoSet.QuoteSuffix="]";
-				System.Data.DataSet dsUiSet=new DataSet();
-				daUiSet.Fill(dsUiSet,"Element_Faq");
-				System.Data.DataTable dt=dsUiSet.Tables["Element_Faq"];
+				System.Data.SqlClient.SqlDataAdapter da = new SqlDataAdapter(strSql,strConnection);
+				System.Data.SqlClient.SqlCommandBuilder cb=new SqlCommandBuilder(da);
+				cb.QuotePrefix="[";
+				cb.QuoteSuffix="]";
+				System.Data.DataSet ds=new DataSet();
+				da.Fill(ds,"Element_Faq");
+				System.Data.DataTable dt=ds.Tables["Element_Faq"];
 				// Rows[0] assumes the row for ID exists. If it does not, the exception is caught,
 				// logged, and the method returns false.
 				dt.Rows[0]["Title"]=Title;
 				// Open is written as 1 or 0, not as a boolean.
-				dt.Rows[0]["Open"]=((bool)Open?1:0);
+				dt.Rows[0]["Open"]=(Open?1:0);
 				dt.Rows[0]["VisitTime"]=VisitTime;
 				dt.Rows[0]["UserID"]=UserID;
 				dt.Rows[0]["UDC"]=l_UDC;
@@ -159,7 +159,7 @@ namespace CalvaZa.LibElement
 				// ReplyTime is always stamped with the current time on save. The value held in the
 				// property is not written.
 				dt.Rows[0]["ReplyTime"]=System.DateTime.Now;
-				daUiSet.Update(dsUiSet,"Element_Faq");
+				da.Update(ds,"Element_Faq");
 				blnReturn=true;
 			}
 			catch(Exception err)

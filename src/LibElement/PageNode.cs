@@ -144,10 +144,10 @@ namespace CalvaZa.LibElement
 					// The root's ChildPages is the number of pages with ParentNodeID 0. MoveDown
 					// relies on this count for top-level pages.
 					strSql="SELECT COUNT(ID) FROM Sitemap_Page WHERE ParentNodeID="+intID;
-					SqlDataReader sqlRdr1=CalvaZa.Common.SqlHelper.ExecuteReader(CalvaZa.Common.AppConfig.UdfConfig["ConnectionString"],CommandType.Text,strSql);
-					sqlRdr1.Read();
-					l_ChildPages=(int)sqlRdr1[0];
-					sqlRdr1.Close();
+					SqlDataReader sqlRdrCount=CalvaZa.Common.SqlHelper.ExecuteReader(CalvaZa.Common.AppConfig.UdfConfig["ConnectionString"],CommandType.Text,strSql);
+					sqlRdrCount.Read();
+					l_ChildPages=(int)sqlRdrCount[0];
+					sqlRdrCount.Close();
 				}
 				else
 				{
@@ -172,10 +172,10 @@ namespace CalvaZa.LibElement
 						// The child count is a snapshot taken at load time. Delete and MoveDown
 						// act on it without re-reading.
 						strSql="SELECT COUNT(ID) FROM Sitemap_Page WHERE ParentNodeID="+intID;
-						SqlDataReader sqlRdr1=CalvaZa.Common.SqlHelper.ExecuteReader(CalvaZa.Common.AppConfig.UdfConfig["ConnectionString"],CommandType.Text,strSql);
-						sqlRdr1.Read();
-						l_ChildPages=(int)sqlRdr1[0];
-						sqlRdr1.Close();
+						SqlDataReader sqlRdrCount=CalvaZa.Common.SqlHelper.ExecuteReader(CalvaZa.Common.AppConfig.UdfConfig["ConnectionString"],CommandType.Text,strSql);
+						sqlRdrCount.Read();
+						l_ChildPages=(int)sqlRdrCount[0];
+						sqlRdrCount.Close();
 					}
 					else
 					{
@@ -232,14 +232,14 @@ namespace CalvaZa.LibElement
 
 					string strConnection=CalvaZa.Common.AppConfig.UdfConfig["ConnectionString"];
 					string strSql="SELECT * FROM Sitemap_Page WHERE ID="+ID;
-					System.Data.SqlClient.SqlDataAdapter daUiSet = new SqlDataAdapter(strSql,strConnection);
-					System.Data.SqlClient.SqlCommandBuilder cbInfoSet=new SqlCommandBuilder(daUiSet);
-					cbInfoSet.QuotePrefix="[";
-					cbInfoSet.QuoteSuffix="]";
+					System.Data.SqlClient.SqlDataAdapter da = new SqlDataAdapter(strSql,strConnection);
+					System.Data.SqlClient.SqlCommandBuilder cb=new SqlCommandBuilder(da);
+					cb.QuotePrefix="[";
+					cb.QuoteSuffix="]";
 					System.Data.DataTable dt=new DataTable();
-					daUiSet.Fill(dt);
+					da.Fill(dt);
 					dt.Rows[0]["Title"]=Title;
-					dt.Rows[0]["Open"]=((bool)Open?1:0);
+					dt.Rows[0]["Open"]=(Open?1:0);
 					dt.Rows[0]["VisitTime"]=VisitTime;
 					dt.Rows[0]["UserID"]=objUser.UserID;
 					dt.Rows[0]["Target"]=l_Target;
@@ -257,7 +257,7 @@ namespace CalvaZa.LibElement
 					{
 						dt.Rows[0]["Url"]=l_Url;
 					}
-					daUiSet.Update(dt);
+					da.Update(dt);
 					blnReturn=true;
 				}
 				return blnReturn;
