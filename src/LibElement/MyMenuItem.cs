@@ -52,7 +52,7 @@ namespace CalvaZa.LibElement
         {
             try
             {
-                string str;
+                string strSql;
                 if (intID == 0)
                 {
                     this.l_ID = 0;
@@ -65,31 +65,31 @@ namespace CalvaZa.LibElement
                     this.l_IsAttention = false;
                     this.l_ParentNodeID = 0;
                     this.l_ChildNodes = 0;
-                    str = "SELECT COUNT(ID) FROM Sitemap_uMainMenu WHERE ParentNodeID=" + intID;
-                    SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                    strSql = "SELECT COUNT(ID) FROM Sitemap_uMainMenu WHERE ParentNodeID=" + intID;
+                    SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSql);
                     dataReader.Read();
                     this.l_ChildNodes = (int) dataReader[0];
                     dataReader.Close();
                 }
                 else
                 {
-                    str = "SELECT * FROM Sitemap_uMainMenu WHERE ID=" + intID;
-                    SqlDataReader reader2 = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
-                    if (reader2.Read())
+                    strSql = "SELECT * FROM Sitemap_uMainMenu WHERE ID=" + intID;
+                    SqlDataReader itemReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSql);
+                    if (itemReader.Read())
                     {
                         this.l_ID = intID;
-                        this.l_Title = (string) reader2["Title"];
-                        this.l_UserID = (int) reader2["UserID"];
-                        this.l_VisitTime = (int) reader2["VisitTime"];
-                        this.l_Target = (string) reader2["Target"];
-                        this.l_Url = (string) reader2["Url"];
-                        this.l_IsAttention = (bool) reader2["IsAttention"];
-                        this.l_ParentNodeID = (int) reader2["ParentNodeID"];
-                        this.l_NodeIndex = (int) reader2["NodeIndex"];
+                        this.l_Title = (string) itemReader["Title"];
+                        this.l_UserID = (int) itemReader["UserID"];
+                        this.l_VisitTime = (int) itemReader["VisitTime"];
+                        this.l_Target = (string) itemReader["Target"];
+                        this.l_Url = (string) itemReader["Url"];
+                        this.l_IsAttention = (bool) itemReader["IsAttention"];
+                        this.l_ParentNodeID = (int) itemReader["ParentNodeID"];
+                        this.l_NodeIndex = (int) itemReader["NodeIndex"];
                         // ChildNodes is counted at load time and is not refreshed, so Delete and
                         // MoveDown act on the count as it was then.
-                        str = "SELECT COUNT(ID) FROM Sitemap_uMainMenu WHERE ParentNodeID=" + intID;
-                        SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                        strSql = "SELECT COUNT(ID) FROM Sitemap_uMainMenu WHERE ParentNodeID=" + intID;
+                        SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSql);
                         dataReader.Read();
                         this.l_ChildNodes = (int) dataReader[0];
                         dataReader.Close();
@@ -108,7 +108,7 @@ namespace CalvaZa.LibElement
                         this.l_ChildNodes = 0;
                         this.ErrorInfo = "未找到ID所指定的文档记录";
                     }
-                    reader2.Close();
+                    itemReader.Close();
                 }
             }
             catch (Exception exception)
@@ -125,7 +125,7 @@ namespace CalvaZa.LibElement
         /// </summary>
         public bool Delete()
         {
-            bool flag = false;
+            bool blnReturn = false;
             try
             {
                 if (this.l_ChildNodes > 0)
@@ -142,20 +142,20 @@ namespace CalvaZa.LibElement
                     command.Transaction = transaction;
                     try
                     {
-                        string str = "DELETE FROM Sitemap_uMainMenu WHERE ID=" + this.l_ID;
-                        command.CommandText = str;
-                        int num = command.ExecuteNonQuery();
+                        string strSql = "DELETE FROM Sitemap_uMainMenu WHERE ID=" + this.l_ID;
+                        command.CommandText = strSql;
+                        int intDeleted = command.ExecuteNonQuery();
                         // Closes the gap left by the removed entry: with siblings 1..5 and index 3
                         // removed, 4 and 5 become 3 and 4. When no row was removed there is no gap.
-                        str = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex-1 WHERE ParentNodeID=" + this.l_ParentNodeID;
-                        str = str + " AND NodeIndex>" + this.l_NodeIndex;
-                        command.CommandText = str;
-                        if (num > 0)
+                        strSql = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex-1 WHERE ParentNodeID=" + this.l_ParentNodeID;
+                        strSql = strSql + " AND NodeIndex>" + this.l_NodeIndex;
+                        command.CommandText = strSql;
+                        if (intDeleted > 0)
                         {
                             command.ExecuteNonQuery();
                         }
                         transaction.Commit();
-                        flag = true;
+                        blnReturn = true;
                     }
                     catch (Exception exception)
                     {
@@ -167,13 +167,13 @@ namespace CalvaZa.LibElement
                     connection.Close();
                 }
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception2);
+                ProjectData.SetProjectError(exception);
                 this.l_ErrorInfo = Information.Err().Description;
-                ErrorProcessor.sfWriteErrorLog(exception2, "");
+                ErrorProcessor.sfWriteErrorLog(exception, "");
             }
-            return flag;
+            return blnReturn;
         }
 
         /// <summary>
@@ -182,13 +182,13 @@ namespace CalvaZa.LibElement
         /// </summary>
         public bool MoveDown()
         {
-            bool flag = false;
+            bool blnReturn = false;
             try
             {
                 // Loading the parent gives the sibling count; for a top-level entry the parent ID
                 // is 0 and the root branch above counts top-level entries.
-                myMenuItem item = new myMenuItem(this.l_ParentNodeID);
-                if (this.l_NodeIndex < item.ChildNodes)
+                myMenuItem parent = new myMenuItem(this.l_ParentNodeID);
+                if (this.l_NodeIndex < parent.ChildNodes)
                 {
                     SqlConnection connection = new SqlConnection(AppConfig.UdfConfig["ConnectionString"]);
                     connection.Open();
@@ -201,18 +201,18 @@ namespace CalvaZa.LibElement
                         // The neighbour moves first, while it is the only sibling at index+1;
                         // doing this entry first would briefly put two rows at index+1 and move
                         // both.
-                        string str = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex-1 WHERE ParentNodeID=" + this.l_ParentNodeID;
-                        str = str + " AND NodeIndex=" + (this.l_NodeIndex + 1);
-                        command.CommandText = str;
+                        string strSql = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex-1 WHERE ParentNodeID=" + this.l_ParentNodeID;
+                        strSql = strSql + " AND NodeIndex=" + (this.l_NodeIndex + 1);
+                        command.CommandText = strSql;
                         command.ExecuteNonQuery();
-                        str = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex+1 WHERE ID=" + this.l_ID;
-                        command.CommandText = str;
+                        strSql = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex+1 WHERE ID=" + this.l_ID;
+                        command.CommandText = strSql;
                         command.ExecuteNonQuery();
                         transaction.Commit();
                         // The in-memory index changes only after commit so a rollback leaves it
                         // matching the database.
                         this.l_NodeIndex++;
-                        flag = true;
+                        blnReturn = true;
                     }
                     catch (Exception exception)
                     {
@@ -225,16 +225,16 @@ namespace CalvaZa.LibElement
                 }
                 else
                 {
-                    flag = true;
+                    blnReturn = true;
                 }
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception2);
+                ProjectData.SetProjectError(exception);
                 this.l_ErrorInfo = Information.Err().Description;
-                ErrorProcessor.sfWriteErrorLog(exception2, "");
+                ErrorProcessor.sfWriteErrorLog(exception, "");
             }
-            return flag;
+            return blnReturn;
         }
 
         /// <summary>
@@ -243,7 +243,7 @@ namespace CalvaZa.LibElement
         /// </summary>
         public bool MoveUp()
         {
-            bool flag = false;
+            bool blnReturn = false;
             try
             {
                 if (this.l_NodeIndex > 1)
@@ -259,16 +259,16 @@ namespace CalvaZa.LibElement
                         // The neighbour at index-1 moves down first, for the same reason as in
                         // MoveDown: this entry must not share its index when the neighbour's
                         // update runs.
-                        string str = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex+1 WHERE ParentNodeID=" + this.l_ParentNodeID;
-                        str = str + " AND NodeIndex=" + (this.l_NodeIndex - 1);
-                        command.CommandText = str;
+                        string strSql = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex+1 WHERE ParentNodeID=" + this.l_ParentNodeID;
+                        strSql = strSql + " AND NodeIndex=" + (this.l_NodeIndex - 1);
+                        command.CommandText = strSql;
                         command.ExecuteNonQuery();
-                        str = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex-1 WHERE ID=" + this.l_ID;
-                        command.CommandText = str;
+                        strSql = "UPDATE Sitemap_uMainMenu SET NodeIndex=NodeIndex-1 WHERE ID=" + this.l_ID;
+                        command.CommandText = strSql;
                         command.ExecuteNonQuery();
                         transaction.Commit();
                         this.l_NodeIndex--;
-                        flag = true;
+                        blnReturn = true;
                     }
                     catch (Exception exception)
                     {
@@ -281,16 +281,16 @@ namespace CalvaZa.LibElement
                 }
                 else
                 {
-                    flag = true;
+                    blnReturn = true;
                 }
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception2);
+                ProjectData.SetProjectError(exception);
                 this.l_ErrorInfo = Information.Err().Description;
-                ErrorProcessor.sfWriteErrorLog(exception2, "");
+                ErrorProcessor.sfWriteErrorLog(exception, "");
             }
-            return flag;
+            return blnReturn;
         }
 
         /// <summary>
@@ -299,42 +299,42 @@ namespace CalvaZa.LibElement
         /// </summary>
         public bool Update(User objUser)
         {
-            bool flag = false;
+            bool blnReturn = false;
             try
             {
-                string str2;
+                string strSql;
                 SqlDataReader dataReader;
                 SqlDataAdapter adapter;
                 SqlCommandBuilder builder;
-                DataTable t;
+                DataTable dt;
                 if (this.l_ID == 0)
                 {
-                    str2 = "INSERT INTO Sitemap_uMainMenu(Title,ParentNodeID) Values(" + StrHelper.sfGetSqlString(this.l_Title);
-                    str2 = str2 + "," + this.l_ParentNodeID + "); SELECT CAST(@@IDENTITY AS int)";
-                    dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str2);
+                    strSql = "INSERT INTO Sitemap_uMainMenu(Title,ParentNodeID) Values(" + StrHelper.sfGetSqlString(this.l_Title);
+                    strSql = strSql + "," + this.l_ParentNodeID + "); SELECT CAST(@@IDENTITY AS int)";
+                    dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSql);
                     dataReader.Read();
                     this.l_ID = (int) dataReader[0];
                     dataReader.Close();
                 }
-                str2 = "SELECT * FROM Sitemap_uMainMenu WHERE ID=" + this.l_ID;
-                adapter = new SqlDataAdapter(str2, AppConfig.UdfConfig["ConnectionString"]);
+                strSql = "SELECT * FROM Sitemap_uMainMenu WHERE ID=" + this.l_ID;
+                adapter = new SqlDataAdapter(strSql, AppConfig.UdfConfig["ConnectionString"]);
                 builder = new SqlCommandBuilder(adapter);
                 builder.QuotePrefix = "[";
                 builder.QuoteSuffix = "]";
-                t = new DataTable();
-                adapter.Fill(t);
-                t.Rows[0]["Title"] = this.l_Title;
-                t.Rows[0]["VisitTime"] = this.l_VisitTime;
-                t.Rows[0]["UserID"] = objUser.UserID;
-                t.Rows[0]["Url"] = this.l_Url;
-                t.Rows[0]["Target"] = this.l_Target;
-                t.Rows[0]["IsAttention"] = this.l_IsAttention;
-                t.Rows[0]["ParentNodeID"] = this.l_ParentNodeID;
+                dt = new DataTable();
+                adapter.Fill(dt);
+                dt.Rows[0]["Title"] = this.l_Title;
+                dt.Rows[0]["VisitTime"] = this.l_VisitTime;
+                dt.Rows[0]["UserID"] = objUser.UserID;
+                dt.Rows[0]["Url"] = this.l_Url;
+                dt.Rows[0]["Target"] = this.l_Target;
+                dt.Rows[0]["IsAttention"] = this.l_IsAttention;
+                dt.Rows[0]["ParentNodeID"] = this.l_ParentNodeID;
                 // NodeIndex is written as held in memory; a new entry is not placed at the end of
                 // its siblings here, so the caller sets it.
-                t.Rows[0]["NodeIndex"] = this.l_NodeIndex;
-                adapter.Update(t);
-                flag = true;
+                dt.Rows[0]["NodeIndex"] = this.l_NodeIndex;
+                adapter.Update(dt);
+                blnReturn = true;
             }
             catch (SqlException exception)
             {
@@ -342,13 +342,13 @@ namespace CalvaZa.LibElement
                 this.l_ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception2);
+                ProjectData.SetProjectError(exception);
                 this.l_ErrorInfo = Information.Err().Description;
-                ErrorProcessor.sfWriteErrorLog(exception2, "");
+                ErrorProcessor.sfWriteErrorLog(exception, "");
             }
-            return flag;
+            return blnReturn;
         }
 
         public int ID

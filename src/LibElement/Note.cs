@@ -40,8 +40,8 @@ namespace CalvaZa.LibElement
         {
             try
             {
-                string str = "SELECT * FROM Element_Note WHERE ID=" + intID;
-                SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                string strSql = "SELECT * FROM Element_Note WHERE ID=" + intID;
+                SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSql);
                 if (dataReader.Read())
                 {
                     base.ID = intID;
@@ -75,21 +75,21 @@ namespace CalvaZa.LibElement
         /// </summary>
         public bool Check()
         {
-            bool flag = false;
+            bool blnReturn = false;
             try
             {
-                string str = "UPDATE Element_Note SET [Open]=1,[Deleted]=0 WHERE ID=" + base.ID;
+                string strSql = "UPDATE Element_Note SET [Open]=1,[Deleted]=0 WHERE ID=" + base.ID;
                 // Check and Lock use SiteInfo.dbConnection while the other methods read the
                 // configured connection string.
-                SqlHelper.ExecuteNonQuery(SiteInfo.dbConnection, CommandType.Text, str);
-                flag = true;
+                SqlHelper.ExecuteNonQuery(SiteInfo.dbConnection, CommandType.Text, strSql);
+                blnReturn = true;
             }
             catch (Exception exception)
             {
                 base.ErrorInfo = exception.Message;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
             }
-            return flag;
+            return blnReturn;
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace CalvaZa.LibElement
         /// </summary>
         public bool Delete()
         {
-            bool flag = false;
+            bool blnReturn = false;
             try
             {
                 SqlConnection connection = new SqlConnection(AppConfig.UdfConfig["ConnectionString"]);
@@ -109,19 +109,19 @@ namespace CalvaZa.LibElement
                 command.Transaction = transaction;
                 try
                 {
-                    string str = "DELETE FROM Element_Note WHERE ID=" + base.ID;
-                    command.CommandText = str;
+                    string strSql = "DELETE FROM Element_Note WHERE ID=" + base.ID;
+                    command.CommandText = strSql;
                     command.ExecuteNonQuery();
                     // Matches either side of the relation, so links pointing to this comment and
                     // links from it are both removed.
-                    str = "DELETE FROM Element_Relation WHERE (SCode=" + (-2) + " AND SID=" + base.ID + ") OR (DCode=" + (-2) + " AND DID=" + base.ID + ")";
-                    command.CommandText = str;
+                    strSql = "DELETE FROM Element_Relation WHERE (SCode=" + (-2) + " AND SID=" + base.ID + ") OR (DCode=" + (-2) + " AND DID=" + base.ID + ")";
+                    command.CommandText = strSql;
                     command.ExecuteNonQuery();
                     transaction.Commit();
                     // The base cleanup runs only after commit, so a rolled-back delete leaves base
                     // state untouched.
                     base.Delete();
-                    flag = true;
+                    blnReturn = true;
                 }
                 catch (Exception exception)
                 {
@@ -132,13 +132,13 @@ namespace CalvaZa.LibElement
                 }
                 connection.Close();
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception2);
+                ProjectData.SetProjectError(exception);
                 base.ErrorInfo = Information.Err().Description;
-                ErrorProcessor.sfWriteErrorLog(exception2, "");
+                ErrorProcessor.sfWriteErrorLog(exception, "");
             }
-            return flag;
+            return blnReturn;
         }
 
         /// <summary>
@@ -147,19 +147,19 @@ namespace CalvaZa.LibElement
         /// </summary>
         public bool Lock()
         {
-            bool flag = false;
+            bool blnReturn = false;
             try
             {
-                string str = "UPDATE Element_Note SET [Open]=0,[Deleted]=1 WHERE ID=" + base.ID;
-                SqlHelper.ExecuteNonQuery(SiteInfo.dbConnection, CommandType.Text, str);
-                flag = true;
+                string strSql = "UPDATE Element_Note SET [Open]=0,[Deleted]=1 WHERE ID=" + base.ID;
+                SqlHelper.ExecuteNonQuery(SiteInfo.dbConnection, CommandType.Text, strSql);
+                blnReturn = true;
             }
             catch (Exception exception)
             {
                 base.ErrorInfo = exception.Message;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
             }
-            return flag;
+            return blnReturn;
         }
 
         /// <summary>
@@ -168,45 +168,45 @@ namespace CalvaZa.LibElement
         /// </summary>
         public bool Update()
         {
-            bool flag = false;
+            bool blnReturn = false;
             try
             {
-                string str2;
+                string strSql;
                 SqlDataReader dataReader;
                 if (base.ID == 0)
                 {
                     // The empty title only reserves an ID; the real title is written by the
                     // adapter update below.
-                    str2 = "INSERT INTO Element_Note(Title) Values('') ";
-                    str2 = str2 + "SELECT CAST(@@IDENTITY AS int)";
-                    dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str2);
+                    strSql = "INSERT INTO Element_Note(Title) Values('') ";
+                    strSql = strSql + "SELECT CAST(@@IDENTITY AS int)";
+                    dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSql);
                     dataReader.Read();
                     base.ID = (int) dataReader[0];
                     dataReader.Close();
                 }
-                str2 = "SELECT * FROM Element_Note WHERE ID=" + base.ID;
-                SqlDataAdapter adapter = new SqlDataAdapter(str2, AppConfig.UdfConfig["ConnectionString"]);
+                strSql = "SELECT * FROM Element_Note WHERE ID=" + base.ID;
+                SqlDataAdapter adapter = new SqlDataAdapter(strSql, AppConfig.UdfConfig["ConnectionString"]);
                 SqlCommandBuilder builder = new SqlCommandBuilder(adapter);
                 builder.QuotePrefix = "[";
                 builder.QuoteSuffix = "]";
-                DataTable t = new DataTable();
-                adapter.Fill(t);
-                t.Rows[0]["Title"] = base.Title;
+                DataTable dt = new DataTable();
+                adapter.Fill(dt);
+                dt.Rows[0]["Title"] = base.Title;
                 // Open is stored as 1 or 0 while Deleted is passed as a bool; both end up in bit
                 // columns.
-                t.Rows[0]["Open"] = base.Open ? 1 : 0;
-                t.Rows[0]["VisitTime"] = base.VisitTime;
-                t.Rows[0]["UserID"] = base.UserID;
-                t.Rows[0]["Content"] = this.l_Content;
-                t.Rows[0]["Deleted"] = this.l_Deleted;
-                t.Rows[0]["HostID"] = this.l_HostID;
-                t.Rows[0]["HostType"] = this.l_HostType;
-                t.Rows[0]["MDOI"] = this.l_MDOI;
-                adapter.Update(t);
+                dt.Rows[0]["Open"] = base.Open ? 1 : 0;
+                dt.Rows[0]["VisitTime"] = base.VisitTime;
+                dt.Rows[0]["UserID"] = base.UserID;
+                dt.Rows[0]["Content"] = this.l_Content;
+                dt.Rows[0]["Deleted"] = this.l_Deleted;
+                dt.Rows[0]["HostID"] = this.l_HostID;
+                dt.Rows[0]["HostType"] = this.l_HostType;
+                dt.Rows[0]["MDOI"] = this.l_MDOI;
+                adapter.Update(dt);
                 // The log entry is written only after the adapter update succeeded, so a failed
                 // save leaves no log line.
                 LogWriter.WriteLogOfLibrarianOperation(new User(base.UserID, ""), "保存评论", base.Title);
-                flag = true;
+                blnReturn = true;
             }
             catch (Exception exception)
             {
@@ -214,7 +214,7 @@ namespace CalvaZa.LibElement
                 base.ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
             }
-            return flag;
+            return blnReturn;
         }
 
         public string Content

@@ -46,8 +46,8 @@ namespace CalvaZa.LibElement
                 this.l_SubIDs = "";
                 // A non-numeric ID can't reach the SQL text because intID is an int, so the
                 // concatenation stays a plain number.
-                string str = "SELECT * FROM Milins_TaxonClc WHERE ID=" + intID;
-                SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                string strSql = "SELECT * FROM Milins_TaxonClc WHERE ID=" + intID;
+                SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSql);
                 if (dataReader.Read())
                 {
                     this.l_ID = intID;
@@ -57,8 +57,8 @@ namespace CalvaZa.LibElement
                     dataReader.Close();
                     // Only one level of children is read here; grandchildren are found later when
                     // each child is loaded in turn during Delete.
-                    str = "SELECT * FROM Milins_TaxonClc WHERE ParentID=" + intID;
-                    dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                    strSql = "SELECT * FROM Milins_TaxonClc WHERE ParentID=" + intID;
+                    dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSql);
                     while (dataReader.Read())
                     {
                         // Builds e.g. "12|15|20" for children 12, 15 and 20, with no leading
@@ -94,7 +94,7 @@ namespace CalvaZa.LibElement
         /// </summary>
         public bool Delete()
         {
-            bool flag = false;
+            bool blnReturn = false;
             try
             {
                 // Splitting an empty SubIDs yields one empty string, which the Trim check below
@@ -121,11 +121,11 @@ namespace CalvaZa.LibElement
                 command.Transaction = transaction;
                 try
                 {
-                    string str = "DELETE FROM Milins_TaxonClc WHERE ID=" + this.l_ID;
-                    command.CommandText = str;
+                    string strSql = "DELETE FROM Milins_TaxonClc WHERE ID=" + this.l_ID;
+                    command.CommandText = strSql;
                     command.ExecuteNonQuery();
                     transaction.Commit();
-                    flag = true;
+                    blnReturn = true;
                 }
                 catch (Exception exception)
                 {
@@ -136,13 +136,13 @@ namespace CalvaZa.LibElement
                 }
                 connection.Close();
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ProjectData.SetProjectError(exception2);
+                ProjectData.SetProjectError(exception);
                 this.l_ErrorInfo = Information.Err().Description;
-                ErrorProcessor.sfWriteErrorLog(exception2, "");
+                ErrorProcessor.sfWriteErrorLog(exception, "");
             }
-            return flag;
+            return blnReturn;
         }
 
         /// <summary>
@@ -151,36 +151,36 @@ namespace CalvaZa.LibElement
         /// </summary>
         public bool Update()
         {
-            bool flag = false;
+            bool blnReturn = false;
             try
             {
-                string str2;
+                string strSql;
                 if (this.l_ID == 0)
                 {
-                    string str = "INSERT INTO Milins_TaxonClc(Title,TaxonCode) Values(" + StrHelper.sfGetSqlString(this.l_Title);
-                    str2 = str + "," + StrHelper.sfGetSqlString(this.l_TaxonCode) + ") ";
+                    strSql = "INSERT INTO Milins_TaxonClc(Title,TaxonCode) Values(" + StrHelper.sfGetSqlString(this.l_Title);
+                    strSql = strSql + "," + StrHelper.sfGetSqlString(this.l_TaxonCode) + ") ";
                     // The new identity is read back in the same batch so the row can be refetched
                     // by ID just below.
-                    str2 = str2 + "SELECT CAST(@@IDENTITY AS int)";
-                    SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str2);
+                    strSql = strSql + "SELECT CAST(@@IDENTITY AS int)";
+                    SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSql);
                     dataReader.Read();
                     this.l_ID = (int) dataReader[0];
                     dataReader.Close();
                 }
-                str2 = "SELECT * FROM Milins_TaxonClc WHERE ID=" + this.l_ID;
-                SqlDataAdapter adapter = new SqlDataAdapter(str2, AppConfig.UdfConfig["ConnectionString"]);
+                strSql = "SELECT * FROM Milins_TaxonClc WHERE ID=" + this.l_ID;
+                SqlDataAdapter adapter = new SqlDataAdapter(strSql, AppConfig.UdfConfig["ConnectionString"]);
                 SqlCommandBuilder builder = new SqlCommandBuilder(adapter);
                 builder.QuotePrefix = "[";
                 builder.QuoteSuffix = "]";
-                DataTable t = new DataTable();
-                adapter.Fill(t);
+                DataTable dt = new DataTable();
+                adapter.Fill(dt);
                 // Rows[0] assumes the SELECT found the row; if it was deleted meanwhile this
                 // throws and is reported through ErrorInfo.
-                t.Rows[0]["Title"] = this.l_Title;
-                t.Rows[0]["TaxonCode"] = this.l_TaxonCode;
-                t.Rows[0]["ParentID"] = this.l_ParentID;
-                adapter.Update(t);
-                flag = true;
+                dt.Rows[0]["Title"] = this.l_Title;
+                dt.Rows[0]["TaxonCode"] = this.l_TaxonCode;
+                dt.Rows[0]["ParentID"] = this.l_ParentID;
+                adapter.Update(dt);
+                blnReturn = true;
             }
             catch (SqlException exception)
             {
@@ -203,7 +203,7 @@ namespace CalvaZa.LibElement
                 this.l_ErrorInfo = Information.Err().Description;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
             }
-            return flag;
+            return blnReturn;
         }
 
         public int ID

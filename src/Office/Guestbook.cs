@@ -45,8 +45,8 @@ namespace CalvaZa.Office
                 // field usable.
                 if (pID > 0)
                 {
-                    string str = "SELECT * FROM Office_Guestbook WHERE ID=" + pID;
-                    SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                    string strSql = "SELECT * FROM Office_Guestbook WHERE ID=" + pID;
+                    SqlDataReader dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSql);
                     if (dataReader.Read())
                     {
                         this.l_ID = pID;
@@ -75,20 +75,20 @@ namespace CalvaZa.Office
         /// </summary>
         public bool Delete()
         {
-            bool flag;
+            bool blnReturn;
             try
             {
-                string str = "DELETE FROM Office_Guestbook WHERE ID=" + this.l_ID;
-                SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str).Close();
-                flag = true;
+                string strSql = "DELETE FROM Office_Guestbook WHERE ID=" + this.l_ID;
+                SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSql).Close();
+                blnReturn = true;
             }
             catch (Exception exception)
             {
                 this.l_ErrorInfo = exception.Message;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
-                flag = false;
+                blnReturn = false;
             }
-            return flag;
+            return blnReturn;
         }
 
         /// <summary>
@@ -97,50 +97,50 @@ namespace CalvaZa.Office
         /// </summary>
         public bool Update()
         {
-            bool flag;
+            bool blnReturn;
             try
             {
-                string str;
+                string strSql;
                 SqlDataReader dataReader;
                 if (this.l_ID == 0)
                 {
                     // If the identity read returns no row, ID stays 0 and the fetch below finds
                     // nothing, so Rows[0] throws and Update returns false.
-                    str = "INSERT INTO Office_Guestbook(Question) VALUES('');SELECT CAST(@@IDENTITY AS int)";
-                    dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, str);
+                    strSql = "INSERT INTO Office_Guestbook(Question) VALUES('');SELECT CAST(@@IDENTITY AS int)";
+                    dataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSql);
                     if (dataReader.Read())
                     {
                         this.l_ID = (int) dataReader[0];
                     }
                     dataReader.Close();
                 }
-                str = "SELECT * FROM Office_Guestbook WHERE ID=" + this.l_ID;
-                SqlDataAdapter adapter = new SqlDataAdapter(str, AppConfig.UdfConfig["ConnectionString"]);
+                strSql = "SELECT * FROM Office_Guestbook WHERE ID=" + this.l_ID;
+                SqlDataAdapter adapter = new SqlDataAdapter(strSql, AppConfig.UdfConfig["ConnectionString"]);
                 SqlCommandBuilder builder = new SqlCommandBuilder(adapter);
                 builder.QuotePrefix = "[";
                 builder.QuoteSuffix = "]";
-                DataTable t = new DataTable();
-                adapter.Fill(t);
-                t.Rows[0]["UserID"] = this.l_UserID;
-                t.Rows[0]["UserName"] = this.l_UserName;
-                t.Rows[0]["EMail"] = this.l_Email;
-                t.Rows[0]["IpAddress"] = this.l_IpAddress;
-                t.Rows[0]["Question"] = this.l_Question;
+                DataTable dt = new DataTable();
+                adapter.Fill(dt);
+                dt.Rows[0]["UserID"] = this.l_UserID;
+                dt.Rows[0]["UserName"] = this.l_UserName;
+                dt.Rows[0]["EMail"] = this.l_Email;
+                dt.Rows[0]["IpAddress"] = this.l_IpAddress;
+                dt.Rows[0]["Question"] = this.l_Question;
                 // AskTime is written back each save, so it keeps whatever the entry was created or
                 // loaded with unless a caller changes it.
-                t.Rows[0]["AskTime"] = this.l_AskTime;
-                t.Rows[0]["Reply"] = this.l_Reply;
-                t.Rows[0]["bShow"] = this.l_bShow;
-                adapter.Update(t);
-                flag = true;
+                dt.Rows[0]["AskTime"] = this.l_AskTime;
+                dt.Rows[0]["Reply"] = this.l_Reply;
+                dt.Rows[0]["bShow"] = this.l_bShow;
+                adapter.Update(dt);
+                blnReturn = true;
             }
             catch (Exception exception)
             {
                 this.l_ErrorInfo = exception.Message;
                 ErrorProcessor.sfWriteErrorLog(exception, "");
-                flag = false;
+                blnReturn = false;
             }
-            return flag;
+            return blnReturn;
         }
 
         public int ID
