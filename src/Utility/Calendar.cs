@@ -91,9 +91,9 @@ namespace CalvaZa.Utility
 				// January date before that year's lunar new year therefore lands in the previous
 				// year. Characters 14–15 give the month of the first day and 16–17 its day.
 				for (int i=y; i>=1900; i--){
-					string iDate = dd[i].Substring(14,2);
-					string addDay = dd[i].Substring(16,2);
-					DateTime tt1 = Microsoft.VisualBasic.DateAndTime.DateSerial(i, int.Parse(iDate), int.Parse(addDay));
+					string firstMonth = dd[i].Substring(14,2);
+					string firstDay = dd[i].Substring(16,2);
+					DateTime tt1 = Microsoft.VisualBasic.DateAndTime.DateSerial(i, int.Parse(firstMonth), int.Parse(firstDay));
 					DateTime tt2 = Microsoft.VisualBasic.DateAndTime.DateSerial(y, m, d);
 					dayDiff = (int)Microsoft.VisualBasic.DateAndTime.DateDiff("d",tt1,tt2,Microsoft.VisualBasic.FirstDayOfWeek.Sunday,Microsoft.VisualBasic.FirstWeekOfYear.System);   
 					if (dayDiff >= 0){
@@ -102,7 +102,7 @@ namespace CalvaZa.Utility
 					}
 				}
 
-				string shouA = dd[y];
+				string yearInfo = dd[y];
 				// days is the 1-based lunar day and mc the 1-based lunar month, both starting at
 				// the first day of the year.
 				int days=1, mc = 1, day, pos = 0;
@@ -111,14 +111,14 @@ namespace CalvaZa.Utility
 				//--------------从正月初一逐日推算农历月、日及是否闰月------------
 				for (int l=1; l<=dayDiff; l++){
 					days = days + 1;
-					day = int.Parse(shouA.Substring(pos, 1));
+					day = int.Parse(yearInfo.Substring(pos, 1));
 					// A month ends when days reaches 30 plus its digit: 30 days when the digit is
 					// "1", 29 when it is "0". pos counts the months already ended, so the digits
 					// are read in month order, the leap month in its place.
 					if(days == 30 + day){
 						// When the month just ended equals the hex leap-month digit, the same
 						// month number repeats once as the leap month before mc advances.
-						if (!leap && mc == Microsoft.VisualBasic.Conversion.Val("&H" + shouA.Substring(13,1))){
+						if (!leap && mc == Microsoft.VisualBasic.Conversion.Val("&H" + yearInfo.Substring(13,1))){
 							leap =true;
 						} else {
 							leap = false;
@@ -132,7 +132,7 @@ namespace CalvaZa.Utility
 				const string dx = "初一初二初三初四初五初六初七初八初九初十十一十二十三"+
 					"十四十五十六十七十八十九二十廿一廿二廿三廿四廿五廿六廿七廿八廿九三十";
 				// Each day name is two characters: day 1 starts at offset 0, day 30 at offset 58.
-				string day2 =dx.Substring((days-1)*2+1-1, 2);
+				string day2 =dx.Substring((days-1)*2, 2);
 				string month2 = "正二三四五六七八九十寒腊".Substring(mc-1, 1) + "月";
 				Microsoft.VisualBasic.DateAndTime.DateSerial(y, mc, days);
 
@@ -141,7 +141,7 @@ namespace CalvaZa.Utility
 
 				string[] gz = new string[60];
 				for(int i=0; i<=59; i++){
-					gz[i] = gan.Substring(i % 10+1-1,1) + zhi.Substring(i % 12+1-1,1);
+					gz[i] = gan.Substring(i % 10,1) + zhi.Substring(i % 12,1);
 				}
 
 				// The cycle is anchored so that 1984 gives index 0, the first pair. y is at least
@@ -149,7 +149,7 @@ namespace CalvaZa.Utility
 				string year2 = gz[(y - 4) % 60];
 				const string dd2 = "鼠牛虎兔龙蛇马羊猴鸡狗猪";	//生肖
 				// The same anchor applies: 1984 maps to the first animal.
-				string shuxing = dd2.Substring((y - 4) % 12+1-1, 1);
+				string shuxing = dd2.Substring((y - 4) % 12, 1);
 				//----------------- '闰月----------------
 				if (leap) month2 = "闰" + month2;
 				YLyear = year2;
