@@ -408,8 +408,8 @@ namespace CalvaZa.Office
 				tCmdBuilder.QuotePrefix = "[";
 				tCmdBuilder.QuoteSuffix = "]";
 				DataSet tDataSet = new DataSet();
-				tAdapter.Fill(tDataSet,"LieratureRequest");
-				DataTable tTable = tDataSet.Tables["LieratureRequest"];
+				tAdapter.Fill(tDataSet,"Vrd_LiteratureRequest");
+				DataTable tTable = tDataSet.Tables["Vrd_LiteratureRequest"];
 				tTable.Rows[0]["UserID"] = l_UserID;
 				tTable.Rows[0]["Title"] = l_Title;
 				tTable.Rows[0]["Publisher"] = l_Publisher;
@@ -423,7 +423,7 @@ namespace CalvaZa.Office
 				tTable.Rows[0]["PipeTip"] = l_PipeTip;
 				tTable.Rows[0]["Memo"] = l_Memo;
 				tTable.Rows[0]["State"] = l_State;
-				tAdapter.Update(tDataSet,"LieratureRequest");
+				tAdapter.Update(tDataSet,"Vrd_LiteratureRequest");
 				tReturnValue = true;	
 			}
 			catch(Exception ex)

@@ -211,10 +211,10 @@ namespace CalvaZa.Office
                     // The inserted row holds only FileName. The other properties set above reach
                     // the database only when Update is called afterwards.
                     strSqlText = "INSERT INTO Office_WebFolderFile(FileName) VALUES(" + StrHelper.sfGetSqlString(objFileUpload.FileName) + "); SELECT CAST(@@IDENTITY AS int)";
-					SqlDataReader objDataReader2 = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSqlText);
-                    objDataReader2.Read();
-					l_ID = (Int32)objDataReader2[0];
-					objDataReader2.Close();
+					SqlDataReader objDataReader = SqlHelper.ExecuteReader(AppConfig.UdfConfig["ConnectionString"], CommandType.Text, strSqlText);
+                    objDataReader.Read();
+					l_ID = (Int32)objDataReader[0];
+					objDataReader.Close();
 				}
 
 				//保存附件
