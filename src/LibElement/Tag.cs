@@ -178,11 +178,11 @@ namespace CalvaZa.LibElement
                 conn.Close();
                 return false;
             }
-            catch (Exception Err)
+            catch (Exception err)
             {
-                Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(Err);
+                Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(err);
                 this.ErrorInfo = Microsoft.VisualBasic.Information.Err().Description;
-                ErrorProcessor.sfWriteErrorLog(Err, "");
+                ErrorProcessor.sfWriteErrorLog(err, "");
                 return false;
             }
         }
